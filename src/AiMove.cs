@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Norveren;
 using Norveren.Event;
-using Norveren.EventSharedData;
 
 #pragma warning disable 219, 169, 618
 

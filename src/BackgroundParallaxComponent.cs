@@ -26,7 +26,7 @@ public class BackgroundParallaxComponent : SceneComponent
 		
 		if (_currentDirection == SwipeDirection.Left) {
 			direction = Vector3.right;
-		} else if (_currentDirection == SwipeDirection.Rigth) {
+		} else if (_currentDirection == SwipeDirection.Right) {
 			direction = Vector3.left;
 		}
 		

@@ -4,15 +4,15 @@ using Norveren;
 
 public class BaseRedactorComponent : SceneComponent
 {
-    public void Write(Dictionary<string, object> dictionary, string key, object value)
+    public void Write(Dictionary<string, object> data, string key, object value)
     {
-        if(dictionary.ContainsKey(key))
+        if(data.ContainsKey(key))
         {
-            dictionary[key] = value;
+            data[key] = value;
         }
         else
         {
-            dictionary.Add(key, value);
+            data.Add(key, value);
         }
     }
 
@@ -30,18 +30,18 @@ public class BaseRedactorComponent : SceneComponent
     }
 
     /// <summary>
-    /// Empty input becomes minValue; for example "15" with range 1 to 10 gives "10". Input that is
+    /// Empty input becomes min; for example "15" with range 1 to 10 gives "10". Input that is
     /// not a whole number throws in Convert.ToInt32.
     /// </summary>
-    public string ClampInputValue(string input, float minValue, float maxValue)
+    public string ClampInputValue(string inputValueStr, float min, float max)
     {
-        if (string.IsNullOrEmpty(input))
+        if (string.IsNullOrEmpty(inputValueStr))
         {
-            input = minValue.ToString();
+            inputValueStr = min.ToString();
         }
 
-        float value = System.Convert.ToInt32(input);
-        value = Mathf.Clamp(value, minValue, maxValue);
+        float value = System.Convert.ToInt32(inputValueStr);
+        value = Mathf.Clamp(value, min, max);
 
         return value.ToString();
     }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using Norveren.Event;
-using Norveren.Grid;
 
 using UnityEngine;
 

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Norveren.Cloud.Shop;
+using Product = Norveren.Cloud.Shop.Product;
 
 public abstract class ButtonListenerGetProductRequest : Norveren.SceneComponent {
 	protected ShopController controller;

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using Norveren;
 using Norveren.Event;
-using Assets.Libs.NorverenSDK.GameData;
 using Assets.Libs.NorverenSDK.Social;
 using Norveren.Social;
 

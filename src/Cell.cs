@@ -182,9 +182,9 @@ public class Cell : MonoBehaviour
         _backgroundLight.gameObject.SetActive(true);
     }
 
-    public void SetBlocked(bool isBlocked)
+    public void SetBlocked(bool state)
     {
-        if (isBlocked)
+        if (state)
         {
             _isBlocked = true;
             // Range with an int upper bound excludes it, so the index stays within the list; an

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Norveren.Cloud.ApiClient;
 using Norveren.Cloud.User;
 using UnityEngine;
 

@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Norveren;
+using Cloud = Norveren.Cloud;
 
 /// <summary>
 /// Fetches the daily-task reward table from the cloud dictionary endpoint.

@@ -2,14 +2,11 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 using Norveren;
-using Norveren.Animator;
 using Game.UI;
-using Game.Map;
 
 using MiniJSON;
 using Norveren.Event;
 using Game;
-using Norveren.Locale;
 
 /// <summary>
 /// Daily task progress lives in PlayerPrefs; the gift table comes from a bundled default or from a
@@ -41,7 +38,7 @@ public class DailyTasksComponent : SceneComponent
 
 	public override void OnStart() 
 	{
-		_sceneController = (MainSceneController) SceneController.GetInstance();
+		_sceneController = (MainSceneController) Norveren.SceneController.GetInstance();
 		_randomGiftMagic = new RandomGiftMagic();
 		Initialize();
 	}

@@ -121,9 +121,9 @@ public class DialogResultMatch : DialogWindow {
 	/// <summary>
 	/// Выбрать звук победы или проигрыша.
 	/// </summary>
-	public void SetWinLoseAudioClip (bool isWin) {
+	public void SetWinLoseAudioClip (bool isPlayerWin) {
 		AudioSource audioSource = GetComponent<AudioSource>();
-		if (isWin) {
+		if (isPlayerWin) {
 			// Clips are expected in the order: win for PAPIRUS, win for others, lose for PAPIRUS,
 			// lose for others, so the array needs at least four entries.
 			_AudioClipDueToRace(0, 1, audioSource);
@@ -328,8 +328,8 @@ public class DialogResultMatch : DialogWindow {
 	/// <summary>
 	/// Установить аватары рас.
 	/// </summary>
-	public void SetRaceAvatar (bool isWin) {
-		if (isWin) {
+	public void SetRaceAvatar (bool isPlayerWin) {
+		if (isPlayerWin) {
 			// Child 0 is expected to show the iron avatar and child 1 the papirus avatar.
 			raceAvatarWraper.transform.GetChild(0).GetComponent<UISprite>().spriteName = "iron_win";
 			raceAvatarWraper.transform.GetChild(1).GetComponent<UISprite>().spriteName = "papirus_win";

@@ -1,11 +1,10 @@
 using UnityEngine;
 using System;
-using Game.World;
+using static Game.World;
 using System.Collections.Generic;
 
 using Norveren;
 using Norveren.Event;
-using Norveren.Json;
 
 /// <summary>
 /// Level picker and player-race selector for the editor; picking a different level or race stores

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Norveren.Event;
 using Game;
-using Game.Events;
 #if UNITY_WEBPLAYER
 using Core.OpenGraph;
 #endif

@@ -7,7 +7,6 @@ using Game.UI;
 using Norveren.Cloud.User;
 using Norveren.Event;
 using Norveren.Social;
-using Norveren.Cloud.ApiClient;
 
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Norveren.Cloud.Shop;
 
 public class GetProductByViewAdvertisingVideoButtonListener : ButtonListenerGetProductRequest {
 	protected override void OnClickButton (){

@@ -1012,14 +1012,14 @@ public class Grid : SceneComponent
     /// right away, and the unit is marked as stroked. The animation and playAnimation arguments are
     /// not read.
     /// </summary>
-    public void MoveUnit(Cell fromCell, Cell toCell, string animation, bool playAnimation)
+    public void MoveUnit(Cell fromCell, Cell toCell, string animation = "", bool playAnimation = true)
     {
         fromCell.unit.isStroked = true;
         fromCell.unit.cell = toCell;
         var anim = new TurnAnimation(this, fromCell, toCell, false);
     }
 
-    public void MoveUnitToDie(Cell fromCell, Cell toCell, string animation, bool playAnimation)
+    public void MoveUnitToDie(Cell fromCell, Cell toCell, string animation = "", bool playAnimation = true)
     {
         fromCell.unit.cell = toCell;
         var anim = new TurnAnimation(this, fromCell, toCell, false);

@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using Norveren.Event;
 using Norveren.Social;
 using Norveren.Cloud.User;
-using Norveren.Cloud.Shop;
 using Norveren.Cloud;
 using Norveren;
-using Norveren.Locale;
 
-using fastJSON;
 using Game.UI;
 using Game;
 
@@ -62,7 +59,7 @@ public class InviteFriendsInStatisticComponent : SceneComponent
 		{
 			string errorMessage = "Sorry, there is no opportunity to invite friends, change the account";
 			errorMessage = World.GetLang(errorMessage);
-			Dialog _dialogErrorNoAvaliableInvite = ( (MainSceneController) SceneController.GetInstance() ).ShowError(errorMessage);
+			Dialog _dialogErrorNoAvaliableInvite = ( (MainSceneController) Norveren.SceneController.GetInstance() ).ShowError(errorMessage);
 			_dialogErrorNoAvaliableInvite.AddListener("on_click_close_dialog", _OnCloseDialogNoAvaliableInviteFriends);
 
 			return;
@@ -290,7 +287,7 @@ public class InviteFriendsInStatisticComponent : SceneComponent
 		World.GetSocialComponentInstance();
 
 		string errorMessage = "Couldn't connect to social network, please try again";
-		var dialogError = ( (MainSceneController) SceneController.GetInstance() ).ShowError(errorMessage);
+		var dialogError = ( (MainSceneController) Norveren.SceneController.GetInstance() ).ShowError(errorMessage);
 		dialogError.AddListener("on_click_close_dialog", _OnCloseDialogFailLogin);
 	}
 

@@ -1,4 +1,4 @@
-using Norveren.Cloud.Shop;
+using Product = Norveren.Cloud.Shop.Product;
 using MiniJSON;
 using System.Collections.Generic;
 using UnityEngine;

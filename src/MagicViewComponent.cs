@@ -1,8 +1,6 @@
 using UnityEngine;
-using DG.Tweening;
-using Norveren.Cloud.Shop;
+using Product = Norveren.Cloud.Shop.Product;
 using Norveren.Event;
-using Game.Cloud.Shop;
 
 public class MagicViewComponent : Norveren.SceneComponent {
 	/// <summary>

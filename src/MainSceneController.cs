@@ -1,28 +1,14 @@
 using UnityEngine;
 using Norveren.Event;
-using Norveren.Rest;
 using Norveren.Cloud.User;
 using System;
 using System.Collections.Generic;
 using Norveren.Cloud;
-using Norveren.Cloud.ApiClient;
-using Norveren.Cloud.Session;
-using Norveren.Response;
 using Norveren;
 using Norveren.Social;
-using Norveren.Request.Session;
-using Norveren.Urls;
 using System.Text;
-using Norveren.Request.Social;
-using PP = PushPlugin;
-using UserService = UserServicePackage.UserService;
-using UserServicePackage;
-using Game.Data.User.SaveObjects;
-using Game.Data.User;
-using Game.Info;
 using AdColonyAdvertising;
 using Game.UI;
-using Game.Service;
 using World = Game.World;
 
 public class MainSceneController : Game.SceneController {

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using Norveren.Cloud;
-using Norveren.Cloud.ApiClient;
-using Norveren.Cloud.Shop;
 using Norveren.Cloud.User;
 using Norveren.Event;
 using Norveren.Social;

@@ -5,7 +5,6 @@ using Game;
 using Norveren.Cloud;
 using Norveren.Cloud.User;
 using MiniJSON;
-using Norveren.Cloud.ApiClient;
 
 
 public class PushMessagesService

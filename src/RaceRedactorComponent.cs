@@ -1,6 +1,6 @@
 using UnityEngine;
 using Norveren.Event;
-using Game.World;
+using static Game.World;
 using System.Collections.Generic;
 
 /// <summary>

@@ -2,15 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Norveren.Event;
 using Norveren;
-using Norveren.Config.Properties;
 using UnityEngine;
-using Norveren.Config;
-using Norveren.Locale;
 
-using Game.Map;
 using Game.UI;
-using Game.Content;
-using Game.Server;
 using Game;
 
 public class RandomGiftMagic

@@ -17,7 +17,7 @@ public class ReconnectorComponent : SceneComponent {
     public ReconnectorComponent() {}
 
     public void InitializeReconnectorComponent() {
-        _controller = (OnlinePlayerController)SceneController.GetInstance();
+        _controller = (OnlinePlayerController)Norveren.SceneController.GetInstance();
         _internetService = InternetServiceComponent.GetInstance();
         _InitializeGameServerPlayersActivity();
         _serverInteractor = _controller.serverInteractor;

@@ -2,8 +2,6 @@ using Norveren;
 using Norveren.Event;
 using Game.UI;
 using UnityEngine;
-using UIAnimation;
-using Norveren.Cloud.ApiClient;
 using Norveren.Cloud.User;
 using World = Game.World;
 
@@ -104,7 +102,7 @@ public class SceneViewModelComponent : SceneComponent {
 	{
 		if (swipeDirection == SwipeDirection.Left) {
 			heroSwipePanel.SwipeItemsToLeft(swipeTime);
-		} else if (swipeDirection == SwipeDirection.Rigth) {
+		} else if (swipeDirection == SwipeDirection.Right) {
 			heroSwipePanel.SwipeItemsToRight(swipeTime);
 		}
 

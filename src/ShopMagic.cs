@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Norveren.Event;
-using Norveren.Cloud.ApiClient;
+using static Norveren.Cloud.ApiClient;
 using Norveren.Cloud.User;
 using Game.Inventory;
 using Game;

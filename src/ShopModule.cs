@@ -1,4 +1,4 @@
-using Norveren.Cloud.Shop;
+using Product = Norveren.Cloud.Shop.Product;
 using Norveren.Cloud.User;
 using Norveren.Event;
 using Game;

@@ -1989,11 +1989,11 @@ public class SinglePlayerController : Game.SceneController
             int levelKeyNumber = currentChapterProgress + UP_LEVEL;
             if (_IsIronChapter(chapterName))
             {
-                userStorage.UpdateMaximumLevelStatistic(isIron: true, level: levelKeyNumber);
+                userStorage.UpdateMaximumLevelStatistic(isIronChapter: true, maxLevel: levelKeyNumber);
             }
             else
             {
-                userStorage.UpdateMaximumLevelStatistic(isIron: false, level: levelKeyNumber);
+                userStorage.UpdateMaximumLevelStatistic(isIronChapter: false, maxLevel: levelKeyNumber);
             }
             PlayerPrefs.SetInt("currentProgressIn" + chapterName, currentChapterProgress);
         }

@@ -1,5 +1,6 @@
 using Norveren.Cloud.User;
 using Norveren.Social;
+using Game;
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Norveren.Cloud.User;
-using Norveren.Cloud.ApiClient;
 using System;
 using System.Collections.Generic;
 using System.Linq;

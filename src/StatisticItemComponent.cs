@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using Norveren.Cloud.User;
-using Norveren.Cloud.ApiClient;
 using System.Collections.Generic;
 
 // Компонент одного элемента статистики

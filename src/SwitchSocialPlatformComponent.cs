@@ -3,13 +3,9 @@
  * created 31.08.2015 21:17:26
  */
 
-using Norveren.Core;
 using Norveren.Event;
-using UModel;
 
-using util;
 using UnityEngine;
-using w3;
 
 /// <summary>
 /// Switch social platform component class implementation.

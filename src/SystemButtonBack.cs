@@ -5,16 +5,12 @@
 
 using System;
 
-using Norveren.Core;
 using Norveren.Event;
 
-using UModel;
 
-using util;
 using UnityEngine;
 using Game.UI;
 
-using w3;
 
 /// <summary>
 /// Back button controller class implementation.

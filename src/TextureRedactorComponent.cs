@@ -1,10 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Game.World;
 using System.Linq;
 
 using Norveren.Event;
-using Norveren.Json;
 
 /// <summary>
 /// Background-texture picker filled from Resources/BackGroundTextures, built once under the _isInit

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Norveren.Event;
-using Norveren.Tween;
 using Game.UI;
 
 public class TowerTutorialComponent : Norveren.SceneComponent

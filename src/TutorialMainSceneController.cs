@@ -51,7 +51,7 @@ public class FlashingUIObject : MonoBehaviour
 	}
 }
 
-public class TutorialMainSceneController : SceneController
+public class TutorialMainSceneController : Game.SceneController
 {
 	[SerializeField]
 	private GameObject _flashingLabel;

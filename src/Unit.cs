@@ -25,6 +25,20 @@ public class Unit : UnitBase
     public const float MAX_RANDOM_RANGE = 1000f, NORMAL_RANDOM_RANGE = 0f, DELTA_IDLE_RATE = 5f;
     public const int MAXIMUM_CLASS_INT_THAT_NO_CHANGE_UNIT_CLASS = 100;
 
+    /// <summary>
+    /// Unit classes as the single-player code names them. BASIC_KING is the hole's class (a unit
+    /// that falls into the hole turns it to BASIC_KING, as the tutorial and the online game turn it
+    /// to 5) and GHOST is the king's (an army holds one of each; boss levels drop the opponent's
+    /// GHOST). DOUBLE_TIE is no class: ChangeUnitTo keeps the unit's class and only redraws it.
+    /// </summary>
+    public enum UnitColor
+    {
+        VOID = UNIT_CLASS_NOTHING,
+        BASIC_KING = UNIT_CLASS_HOLE,
+        GHOST = UNIT_CLASS_KING,
+        DOUBLE_TIE = MAXIMUM_CLASS_INT_THAT_NO_CHANGE_UNIT_CLASS
+    }
+
     public const int TIME_FORBIDEN_IDLE_ANIMATION_AFTER_CHANGE_UNIT_CLASS = 3;
     public const float COUNT_IDLE_ANIMATIONS = 3f;
 

@@ -1,5 +1,4 @@
 using System;
-using DG.Tweening;
 using GAF.Core;
 using GAFInternal.Core;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using Norveren.Event;
 using UnityEngine;
-using w3;
 	
 /// <summary>
 /// Base unit with virtual capability checks that default to false, except IsMortal.

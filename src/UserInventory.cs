@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Norveren.Cloud.Shop;
+using Product = Norveren.Cloud.Shop.Product;
 
 /// <summary>
 /// <b> Class <i>UserInventory </i> </b>

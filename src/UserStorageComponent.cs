@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using Norveren;
 using Norveren.Event;
-using Norveren.Cloud.ApiClient;
 using Norveren.Cloud.User;
-using Norveren.Cloud.Shop;
+using Product = Norveren.Cloud.Shop.Product;
 
 public class UserStorageComponent : SceneComponent
 {

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Custom;
-using Custom.Tools.Extension;
 using Norveren;
 using Norveren.Cloud;
 using Norveren.Event;

@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
-using AssemblyCSharp;
 using Norveren.Event;
 using UnityEngine;
-using Norveren.Cloud.ApiClient;
 
 namespace Game
 {

@@ -1,5 +1,3 @@
-using Game.Cloud.Shop;
-using Norveren.Cloud.Shop;
 using Norveren.Event;
 using Game.Inventory;
 

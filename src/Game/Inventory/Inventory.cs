@@ -1,5 +1,4 @@
-using Game.Cloud.Shop;
-using Norveren.Cloud.Shop;
+using Product = Norveren.Cloud.Shop.Product;
 
 namespace Game.Inventory {
 	public abstract class Inventory :  Norveren.Event.EventDispatcher{

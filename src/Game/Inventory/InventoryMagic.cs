@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Norveren.Cloud.Shop;
+using Product = Norveren.Cloud.Shop.Product;
 using Norveren.Event;
 
 namespace Game.Inventory {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Norveren.Event;
-using Norveren.Idle;
 
 using UnityEngine;
 

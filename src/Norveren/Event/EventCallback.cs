@@ -1,0 +1,4 @@
+namespace Norveren.Event
+{
+    public delegate void EventCallback(GameEvent evt);
+}
