@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Host;
 using StandIn;
 using UnityEngine;
@@ -17,9 +18,12 @@ namespace Game.Tests
         public readonly List<string> Log = new List<string>();
         public readonly Commands Commands;
 
+        private static Dictionary<FieldInfo, object> _statics;
+
         public Play(string scene = "MainMobile", params (string key, string value)[] prefs)
         {
             Engine.Reset();
+            RestoreStatics();
             Engine.PlayerPrefsPath = null;
             Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             Engine.Log = line => Log.Add(line);
@@ -34,6 +38,41 @@ namespace Game.Tests
             {
                 Engine.LoadScene(scene);
                 Run(0.1f);
+            }
+        }
+
+        /// <summary>
+        /// Each test is a new run of the game: the game's static fields go back to their values
+        /// before the first run (collections as new copies).
+        /// </summary>
+        private static void RestoreStatics()
+        {
+            if (_statics == null)
+            {
+                _statics = new Dictionary<FieldInfo, object>();
+                foreach (Type type in typeof(Norveren.SceneController).Assembly.GetTypes())
+                {
+                    if (type.ContainsGenericParameters)
+                    {
+                        continue;
+                    }
+                    foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (!field.IsLiteral && !field.IsInitOnly)
+                        {
+                            _statics[field] = field.GetValue(null);
+                        }
+                    }
+                }
+            }
+            foreach (KeyValuePair<FieldInfo, object> saved in _statics)
+            {
+                object value = saved.Value;
+                if (value is System.Collections.ICollection && !(value is Array))
+                {
+                    value = Activator.CreateInstance(value.GetType(), value);
+                }
+                saved.Key.SetValue(null, value);
             }
         }
 
