@@ -39,10 +39,13 @@ namespace Host
             return 0f;
         }
 
-        /// <summary>A tap on the active object NAME, delivered as NGUI does.</summary>
+        /// <summary>A tap on the active object NAME (NAME#N: the Nth active object so named, e.g. a list's rows), delivered as NGUI does.</summary>
         public void Press(string name)
         {
-            GameObject target = GameObject.Find(name);
+            int hash = name.LastIndexOf('#');
+            GameObject target = hash > 0 && int.TryParse(name.Substring(hash + 1), out int nth)
+                ? Engine.SceneObjects.Where(o => o.activeInHierarchy && o.name == name.Substring(0, hash)).ElementAtOrDefault(nth - 1)
+                : GameObject.Find(name);
             if (target == null)
             {
                 _print("press: no active object " + name);
@@ -117,12 +120,25 @@ namespace Host
                     continue;
                 }
                 UILabel label = o.GetComponent<UILabel>();
-                if (label != null && label.enabled && !string.IsNullOrEmpty(label.text))
+                if (label != null && label.enabled && !string.IsNullOrEmpty(label.text) && !Collapsed(o.transform))
                 {
                     texts.Add(o.name + ": " + label.text.Replace("\n", " "));
                 }
             }
             return texts;
+        }
+
+        /// <summary>Under an object scaled to almost nothing, as a dialog hidden by shrinking is: not seen.</summary>
+        private static bool Collapsed(Transform t)
+        {
+            for (; t != null; t = t.parent)
+            {
+                if (Mathf.Abs(t.localScale.x) < 0.01f)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
     }
 }

@@ -4,6 +4,8 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading;
 using StandIn;
 
@@ -28,6 +30,8 @@ namespace Host
             Directory.CreateDirectory(home);
             Engine.PlayerPrefsPath = Environment.GetEnvironmentVariable("GAME_PREFS") ?? Path.Combine(home, "playerprefs.json");
             Engine.PersistentDataPath = Environment.GetEnvironmentVariable("GAME_DATA") ?? Path.Combine(home, "data");
+            // Each PlayerPrefs file is a device of its own, so two starts on this machine are two players.
+            Engine.DeviceId += "-" + Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(Engine.PlayerPrefsPath))).Substring(0, 8).ToLowerInvariant();
             Tables.Install();
             Engine.LoadScene(scene);
             Run(new Commands(), System.Console.In);

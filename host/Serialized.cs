@@ -12,6 +12,14 @@ namespace Host
     {
         private const int MaxDepth = 4;
 
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Component, HashSet<string>> _empty = new System.Runtime.CompilerServices.ConditionalWeakTable<Component, HashSet<string>>();
+
+        /// <summary>Marks fields of COMPONENT that the scene or prefab file leaves empty (None): Fill skips them.</summary>
+        public static void LeaveEmpty(Component component, params string[] fields)
+        {
+            _empty.GetOrCreateValue(component).UnionWith(fields);
+        }
+
         /// <summary>
         /// Every serialized field of a game component under ROOT that holds a GameObject, Transform
         /// or component and is still null gets a blank child of that type named after the field; a
@@ -32,8 +40,14 @@ namespace Host
                 {
                     continue;
                 }
+                HashSet<string> empty;
+                _empty.TryGetValue(component, out empty);
                 foreach (FieldInfo field in SerializedFields(component.GetType()))
                 {
+                    if (empty != null && empty.Contains(field.Name))
+                    {
+                        continue;
+                    }
                     object value = field.GetValue(component);
                     if (value is UnityEngine.Object && (UnityEngine.Object)value != null || value != null && !(value is UnityEngine.Object))
                     {

@@ -136,7 +136,16 @@ public class Network : GameSocket
     {
         // A message longer than the 8192-byte buffer, or a multibyte character cut at the buffer
         // end, arrives split across two reads.
-        int bytesReceived = socket.EndReceive(ar);
+        int bytesReceived;
+        try
+        {
+            bytesReceived = socket.EndReceive(ar);
+        }
+        catch (Exception)
+        {
+            // The socket was closed (the match ended, or the link is being made anew).
+            return;
+        }
         var data = new byte[bytesReceived];
         Buffer.BlockCopy(bytesToReceive, 0, data, 0, bytesReceived);
         var message = Encoding.UTF8.GetString(data);

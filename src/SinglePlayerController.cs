@@ -1661,8 +1661,8 @@ public class SinglePlayerController : Game.SceneController
     }
 
     /// <summary>
-    /// The mover dies in the hole. The hole cell then shows as a visible king-class unit, and the
-    /// kill is paid only for a non-allied mover.
+    /// The mover dies in the hole. The hole cell then shows its hole, and the kill is paid only for
+    /// a non-allied mover.
     /// </summary>
     private void _HandleMoveOnHoleUnit(Cell moveFrom, Cell moveTo)
     {
@@ -2179,7 +2179,7 @@ public class SinglePlayerController : Game.SceneController
     }
 
     /// <summary>
-    /// On boss levels the opponent's ghost is swapped for a random warrior class. The list length
+    /// On boss levels the opponent's king is swapped for a random warrior class. The list length
     /// stays equal to the slot count.
     /// </summary>
     private void _CorrectListUnitClassesForBossLevel(bool isOpponenUnitstData, ref List<int> unitClasses)

@@ -76,11 +76,12 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>Runs frames for that many seconds of game time.</summary>
+        /// <summary>Runs frames for that many seconds of game time; a frame waits while a WWW request is pending.</summary>
         public void Run(float seconds)
         {
             for (float t = 0; t < seconds; t += Program.FrameTime)
             {
+                System.Threading.SpinWait.SpinUntil(() => Engine.PendingRequests == 0, 10000);
                 Engine.Step(Program.FrameTime);
             }
         }

@@ -1,5 +1,6 @@
 // Part of the stand-in of the Unity engine: sound, animation and rendering components that only keep their state.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -56,19 +57,60 @@ namespace UnityEngine
         }
     }
 
-    // Keeps the parameters it is given.
+    // Keeps the parameters it is given. A clip's animation events, which the controller asset would
+    // hold, are added with AddEvent: setting that parameter (a trigger, or a bool to true) calls the
+    // function on the object's behaviours that have it, that many seconds of game time later.
     public class Animator : Behaviour
     {
         private readonly Dictionary<string, bool> _parameters = new Dictionary<string, bool>();
 
+        [SerializeField]
+        private List<ClipEvent> _events = new List<ClipEvent>();
+
+        public void AddEvent(string parameter, float seconds, string function)
+        {
+            _events.Add(new ClipEvent { parameter = parameter, seconds = seconds, function = function });
+        }
+
         public void SetTrigger(string name)
         {
             _parameters[name] = true;
+            RaiseEvents(name);
         }
 
         public void SetBool(string name, bool value)
         {
             _parameters[name] = value;
+            if (value)
+            {
+                RaiseEvents(name);
+            }
+        }
+
+        private void RaiseEvents(string parameter)
+        {
+            foreach (ClipEvent clipEvent in _events)
+            {
+                if (clipEvent.parameter != parameter)
+                {
+                    continue;
+                }
+                foreach (MonoBehaviour behaviour in gameObject.components.OfType<MonoBehaviour>().ToArray())
+                {
+                    if (behaviour.GetType().GetMethod(clipEvent.function, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null)
+                    {
+                        behaviour.Invoke(clipEvent.function, clipEvent.seconds);
+                    }
+                }
+            }
+        }
+
+        [System.Serializable]
+        private class ClipEvent
+        {
+            public string parameter;
+            public float seconds;
+            public string function;
         }
     }
 

@@ -176,6 +176,11 @@ namespace UnityEngine
             Runtime.SendMessage(this, methodName, true, value, SendMessageOptions.RequireReceiver);
         }
 
+        public void SendMessage(string methodName, SendMessageOptions options)
+        {
+            Runtime.SendMessage(this, methodName, false, null, options);
+        }
+
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             Runtime.SendMessage(this, methodName, true, value, options);

@@ -29,6 +29,12 @@ namespace StandIn
         // Host -> "http://127.0.0.1:PORT" for WWW; no other host is ever called.
         public static Dictionary<string, string> HostMap = ParseHostMap(Environment.GetEnvironmentVariable("GAME_HOST_MAP"));
 
+        // WWW requests still waiting for their answer.
+        public static int PendingRequests
+        {
+            get { return WWW.pending; }
+        }
+
         public static string LastOpenedUrl;
 
         public static bool QuitRequested;

@@ -11,6 +11,7 @@ namespace UnityEngine
     public class WWW
     {
         private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
+        internal static int pending;
         private volatile bool _done;
         private byte[] _bytes;
         private string _error;
@@ -24,6 +25,7 @@ namespace UnityEngine
                 _done = true;
                 return;
             }
+            System.Threading.Interlocked.Increment(ref pending);
             Task.Run(() => Fetch(mapped));
         }
 
@@ -78,6 +80,7 @@ namespace UnityEngine
             finally
             {
                 _done = true;
+                System.Threading.Interlocked.Decrement(ref pending);
             }
         }
 

@@ -69,4 +69,22 @@ public class UIInput : MonoBehaviour
             }
         }
     }
+
+    /// <summary>Typed text, as NGUI's camera hands it to the selected field.</summary>
+    private void OnInput(string input)
+    {
+        if (_selected)
+        {
+            text += input;
+        }
+    }
+
+    /// <summary>Return submits the selected field's text.</summary>
+    private void Update()
+    {
+        if (_selected && Input.GetKeyDown(KeyCode.Return) && onSubmit != null)
+        {
+            onSubmit(_text);
+        }
+    }
 }

@@ -1,0 +1,195 @@
+// Scene table: OnlinePlayboardMobile, a match against another player through the game server, and
+// MultiplayerEmulatorMobile, the arena's match against the AI when no player comes.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Host
+{
+    public static partial class Tables
+    {
+        /// <summary>
+        /// The controller's object (with its camera for the toasts, the server link and the
+        /// reconnector), the board with its 6x7 cells, the chat with its phrases, the spell panels,
+        /// the timer, the tie and error windows, the loading panel and the buttons. The game server's
+        /// address comes from GAME_SERVER ("127.0.0.1:2010" by default).
+        /// </summary>
+        [Scene("OnlinePlayboardMobile")]
+        private static void OnlinePlayboardMobile()
+        {
+            Camera camera = PlayboardCommon();
+            Obj("FightAnimationWrapper", null);
+            GameObject root = Obj("OnlinePlayerController", null, typeof(Camera), typeof(OnlinePlayerController), typeof(ReconnectorComponent));
+            OnlinePlayerController controller = root.GetComponent<OnlinePlayerController>();
+            string[] server = (Environment.GetEnvironmentVariable("GAME_SERVER") ?? "127.0.0.1:2010").Split(':');
+            Set(controller, "hostURL", server[0]);
+            Set(controller, "port", int.Parse(server[1]));
+
+            ObjectFitSizeToCamera scaler;
+            Grid grid = PlayboardBoard(root, camera, ObjectFitSizeToCamera.ScaleMode.modeOnlinePlayer, Grid.modeScaleUnit.scaleUnitOnlinePlayer, out scaler);
+            Set(controller, "_grid", grid);
+            Set(controller, "_scaler", scaler);
+            // The arena's board is part of the scene: the grid takes its cells from its children.
+            for (int row = 1; row <= 6; row++)
+            {
+                for (int column = 1; column <= 7; column++)
+                {
+                    GameObject cell = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Cell"));
+                    cell.name = "Cell(" + column + "." + row + ")";
+                    cell.transform.parent = grid.transform;
+                    cell.transform.localPosition = new Vector3((column - 4f) * grid.scale, (3.5f - row) * grid.scale, 0f);
+                    cell.transform.localScale = Vector3.one * grid.scale;
+                    cell.GetComponent<Cell>().coordinates = new Vector2(column, row);
+                }
+            }
+
+            GameObject stars = Obj("StarGrid", root, typeof(AudioSource), typeof(StarGrid));
+            List<GameObject> slots = new List<GameObject>();
+            for (int i = 0; i < StarGrid.MAX_STARS_COUNT; i++)
+            {
+                slots.Add(Obj("StarSlot" + (i + 1), stars, typeof(UISprite)));
+            }
+            stars.GetComponent<StarGrid>().starPositions = slots;
+            Set(controller, "_starGrid", stars.GetComponent<StarGrid>());
+
+            GameObject magic = Obj("MagicPanel", root);
+            OnlineMagicPanel("IronMagicPanel", magic, root, "TestButton_Fireball", "FireBallCount", MagicEffect.Fireball, "OnClickFireballButton");
+            OnlineMagicPanel("PapirusMagicPanel", magic, root, "TestButton_Lightning", "LightningCount", MagicEffect.Lightning, "OnClickLightningButton");
+            controller.magicPanel = magic;
+
+            GameObject before = Obj("BeforePlayButtons", root);
+            PlayboardCallButton("Shuffle", before, controller, "ShuffleButton", 1);
+            PlayboardCallButton("Ready", before, controller, "ReadyButton", 1);
+            Set(controller, "_beforeStartButtonPanel", before);
+            controller.passButton = BoardHidden(PlayboardCallButton("Pass", root, controller, "PassButton", 1));
+            PlayboardCallButton("Surrender", root, controller, "SurrenderButton", 1);
+
+            GameObject notify = BoardHidden(Obj("PressReadyNotify", root, typeof(NotifyWindow)));
+            BoardLabel("Text", notify, "Press READY first");
+            Set(controller, "_pressReadyNotify", notify.GetComponent<NotifyWindow>());
+
+            GameObject tie = BoardHidden(Obj("TieDialog", root, typeof(DialogWindow)));
+            Set(tie.GetComponent<DialogWindow>(), "dialogText", BoardLabel("Text", tie, "Tie! Choose your weapon"));
+            PlayboardCallButton("Scissors", tie, controller, "TieButton", Unit.UNIT_CLASS_SCISSORS);
+            PlayboardCallButton("Stone", tie, controller, "TieButton", Unit.UNIT_CLASS_STONE);
+            PlayboardCallButton("Paper", tie, controller, "TieButton", Unit.UNIT_CLASS_PAPER);
+            controller.tiePanel = tie.GetComponent<DialogWindow>();
+
+            GameObject error = BoardHidden(Obj("ErrorDialog", root, typeof(DialogWindow)));
+            Set(error.GetComponent<DialogWindow>(), "dialogText", BoardLabel("Text", error));
+            controller.errorDialog = error.GetComponent<DialogWindow>();
+
+            GameObject loading = Obj("LoadingPanel", root);
+            Obj("LoadingAnimation", loading, typeof(UISprite));
+            Set(controller, "loadingPanelLabel", BoardLabel("Label", loading, "Searching for an opponent..."));
+            controller.loadingPanel = loading;
+
+            GameObject timer = Obj("Timer", root, typeof(UISpriteAnimation), typeof(TimerTween));
+            TimerTween tween = timer.GetComponent<TimerTween>();
+            tween.openedPositionObject = Obj("TimerOpened", root).transform;
+            tween.closedPositionObject = Obj("TimerClosed", root).transform;
+            controller.timerSprite = timer.GetComponent<UISpriteAnimation>();
+
+            controller.spriteSoundButton = BoardSprite("Foreground", PlayboardCallButton("SoundButton", root, controller, "SoundButton", 1, false));
+            controller.spriteMusicButton = BoardSprite("Foreground", PlayboardCallButton("MusicButton", root, controller, "MusicButton", 1, false));
+
+            GameObject pause = Obj("PausePanel", root, typeof(DraggeblePauseController));
+            GameObject moving = Obj("MovingPanel", pause, typeof(MovingPanelController));
+            DraggeblePauseController draggable = pause.GetComponent<DraggeblePauseController>();
+            Set(draggable, "_movingPanel", moving);
+            Set(draggable, "_backGround", Obj("PauseBackground", pause, typeof(UISprite)));
+            Set(draggable, "panelSprite", Obj("PanelSprite", moving, typeof(UISlicedSprite)).GetComponent<UISlicedSprite>());
+            Set(draggable, "panelSpriteName", "pause_panel_");
+            Set(draggable, "_speedMoving", 0.05f);
+            Set(moving.GetComponent<MovingPanelController>(), "_draggeblePauseController", draggable);
+            PlayboardCallButton("Continue", moving, controller, "ContinueButton", 1);
+            PlayboardCallButton("QuitYes", moving, controller, "QuitYesButton", 1);
+            Set(controller, "pauseMovingPanel", moving.GetComponent<MovingPanelController>());
+
+            Set(controller, "backgroundImage", Obj("Background", root, typeof(UITexture)).GetComponent<UITexture>());
+            GameObject scores = Obj("ScoresIndicator", root, typeof(ScoresIndicator));
+            scores.GetComponent<ScoresIndicator>().scoresLabel = BoardLabel("Coins", scores);
+
+            // The chat: a tap on the player's avatar opens the phrases; "Chat" opens the typed line.
+            ChatPvP chat = Obj("Chat", root, typeof(ChatPvP)).GetComponent<ChatPvP>();
+            OnlineChat(chat, chat.gameObject);
+            Set(controller, "_chat", chat);
+            Set(controller, "_playerAvatar", OnlineAvatar("PlayerAvatar", root, chat.gameObject, "OnClickAvatarPlayer"));
+            Set(controller, "_opponentAvatar", OnlineAvatar("OpponentAvatar", root, chat.gameObject, "OnClickAvatarOpponent"));
+            Set(controller, "_playerName", BoardLabel("PlayerName", root));
+            Set(controller, "_opponentName", BoardLabel("OpponentName", root));
+        }
+
+        /// <summary>
+        /// The arena's fallback: the campaign's match scene with its controller playing the AI, and
+        /// the chat made for it.
+        /// </summary>
+        [Scene("MultiplayerEmulatorMobile")]
+        private static void MultiplayerEmulatorMobile()
+        {
+            GameObject root = Playboard(typeof(SinglePlayerController));
+            ChatEmulator chat = Obj("Chat", root, typeof(ChatEmulator)).GetComponent<ChatEmulator>();
+            OnlineChat(chat, chat.gameObject);
+            OnlineAvatar("PlayerAvatar", root, chat.gameObject, "OnClickAvatarPlayer");
+            OnlineAvatar("OpponentAvatar", root, chat.gameObject, "OnClickAvatarOpponent");
+        }
+
+        /// <summary>The bubbles and the phrase window of a chat (ChatPvP or ChatEmulator, which have the same fields).</summary>
+        private static void OnlineChat(Chat chat, GameObject parent)
+        {
+            GameObject player = Obj("PlayerChat", parent);
+            Obj("LabelChat", player, typeof(UILabel), typeof(UIInput));
+            GameObject opponent = BoardHidden(Obj("OpponentChat", parent));
+            BoardLabel("LabelChat", opponent);
+            GameObject mine = BoardHidden(Obj("MyChatMessage", parent));
+            BoardLabel("LabelChat", mine);
+            GameObject phrases = BoardHidden(Obj("ChatPhrases", parent));
+            foreach (string phrase in new[] { "Hello!", "Good luck!", "Well played!", "Chat" })
+            {
+                GameObject button = Obj("Phrase" + phrase.Replace(" ", "").Replace("!", ""), phrases, typeof(OnClickChatPhrazesButton));
+                Set(button.GetComponent<OnClickChatPhrazesButton>(), "_phrazeInCurrentButton", phrase);
+                BoardLabel("Label", button, phrase);
+            }
+            Set(chat, "opponentChat", opponent);
+            Set(chat, "playerChat", player);
+            Set(chat, "_chatPhrazesWindow", phrases);
+            Set(chat, "_chatPhrazesWindowBackGround", BoardHidden(Obj("ChatPhrasesBackground", parent, typeof(UISprite))));
+            Set(chat, "_myChatMessageWindow", mine);
+        }
+
+        /// <summary>An avatar picture; a tap on it sends HANDLER to the chat.</summary>
+        private static UITexture OnlineAvatar(string name, GameObject parent, GameObject chat, string handler)
+        {
+            GameObject avatar = Obj(name, parent, typeof(UITexture), typeof(UIButtonMessage));
+            PlayboardButton(avatar, chat, handler);
+            return avatar.GetComponent<UITexture>();
+        }
+
+        /// <summary>A spell panel as OnlineHandlerMagic finds it: the race's kill spell, freeze and teleport, each with its count and loading animation.</summary>
+        private static void OnlineMagicPanel(string name, GameObject parent, GameObject controller, string killButton, string killCount, MagicEffect killEffect, string killHandler)
+        {
+            GameObject panel = BoardHidden(Obj(name, parent, typeof(MagicPanel)));
+            List<MagicIcon> icons = new List<MagicIcon>();
+            foreach ((string button, string count, MagicEffect effect, string handler) in new[]
+            {
+                (killButton, killCount, killEffect, killHandler),
+                ("TestButton_Freeze", "FreezeCount", MagicEffect.Freeze, "OnClickFreezeButton"),
+                ("TestButton_Teleport", "TeleportCount", MagicEffect.Teleport, "OnClickTeleportAllyUnitButton")
+            })
+            {
+                GameObject o = Obj(button, panel, typeof(MagicIcon), typeof(UIButtonMessage));
+                PlayboardButton(o, controller, handler);
+                BoardLabel(count, o);
+                BoardHidden(Obj("LoadingAnimation", o, typeof(UISprite)));
+                MagicIcon icon = o.GetComponent<MagicIcon>();
+                Set(icon, "_magicEffect", effect);
+                Set(icon, "_activeName", effect + "_active");
+                Set(icon, "_inactiveName", effect + "_inactive");
+                Set(icon, "_iconSprite", BoardSprite("Icon", o));
+                Set(icon, "_iconHighlightSprite", BoardHidden(Obj("Highlight", o, typeof(UISprite))).GetComponent<UISprite>());
+                icons.Add(icon);
+            }
+            Set(panel.GetComponent<MagicPanel>(), "_icons", icons);
+        }
+    }
+}

@@ -1,0 +1,189 @@
+// Scene table: SinglePlayboardMobile, a campaign match against the AI; its pieces serve the other match scenes.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Host
+{
+    public static partial class Tables
+    {
+        [Scene("SinglePlayboardMobile")]
+        private static void SinglePlayboardMobile()
+        {
+            Playboard(typeof(SinglePlayerController));
+        }
+
+        /// <summary>
+        /// The match scene with a controller of the type given (SinglePlayerController or a subclass):
+        /// the camera, the board, the stars, the buttons (Shuffle, Ready, Pass, Surrender, the tie's
+        /// Scissors/Stone/Paper, Sound, Music, the pause panel's Continue and QuitYes), the spell panels
+        /// and the indicators. Returns the controller's object.
+        /// </summary>
+        public static GameObject Playboard(Type controllerType)
+        {
+            Camera camera = PlayboardCommon();
+            Obj("FightAnimationWrapper", null);
+            GameObject root = Obj(controllerType.Name, null, controllerType);
+            SinglePlayerController controller = root.GetComponent<SinglePlayerController>();
+            ObjectFitSizeToCamera scaler;
+            Set(controller, "grid", PlayboardBoard(root, camera, ObjectFitSizeToCamera.ScaleMode.modeSinglePlayer, Grid.modeScaleUnit.scaleUnitSinglePlayer, out scaler));
+            Set(controller, "_scaler", scaler);
+
+            GameObject stars = Obj("StarGrid", root, typeof(AudioSource), typeof(StarGrid));
+            stars.transform.localPosition = new Vector3(0.8f, 0.85f, 0f);
+            List<GameObject> slots = new List<GameObject>();
+            for (int i = 0; i < StarGrid.MAX_STARS_COUNT; i++)
+            {
+                GameObject slot = Obj("StarSlot" + (i + 1), stars, typeof(UISprite));
+                slot.transform.localPosition = new Vector3(0.1f * i, 0f, 0f);
+                slots.Add(slot);
+            }
+            stars.GetComponent<StarGrid>().starPositions = slots;
+            Set(controller, "starGrid", stars.GetComponent<StarGrid>());
+
+            Set(controller, "ironMagicPanel", PlayboardMagicPanel("IronMagicPanel", root, controller, "TestButton_Fireball", "FireBallCount", MagicEffect.Fireball, "OnClickFireballButton"));
+            Set(controller, "papirusMagicPanel", PlayboardMagicPanel("PapirusMagicPanel", root, controller, "TestButton_Lightning", "LightningCount", MagicEffect.Lightning, "OnClickLightningButton"));
+
+            GameObject before = Obj("BeforePlayButtons", root);
+            PlayboardCallButton("Shuffle", before, controller, "ShuffleButton", 1);
+            PlayboardCallButton("Ready", before, controller, "ReadyButton", 1);
+            Set(controller, "beforePlayButtonPanel", before);
+            Set(controller, "_passButton", BoardHidden(PlayboardCallButton("Pass", root, controller, "PassButton", 1)));
+            PlayboardCallButton("Surrender", root, controller, "SurrenderButton", 1);
+
+            GameObject notify = BoardHidden(Obj("PressReadyNotify", root, typeof(NotifyWindow)));
+            BoardLabel("Text", notify, "Press READY first");
+            Set(controller, "_pressReadyNotify", notify.GetComponent<NotifyWindow>());
+
+            GameObject tie = BoardHidden(Obj("TieDialog", root, typeof(DialogWindow)));
+            Set(tie.GetComponent<DialogWindow>(), "dialogText", BoardLabel("Text", tie, "Tie! Choose your weapon"));
+            PlayboardCallButton("Scissors", tie, controller, "TieButton", Unit.UNIT_CLASS_SCISSORS);
+            PlayboardCallButton("Stone", tie, controller, "TieButton", Unit.UNIT_CLASS_STONE);
+            PlayboardCallButton("Paper", tie, controller, "TieButton", Unit.UNIT_CLASS_PAPER);
+            Set(controller, "tieDialog", tie.GetComponent<DialogWindow>());
+            Set(controller, "tiePanel", tie.AddComponent<UIPanel>());
+
+            GameObject timer = Obj("Timer", root, typeof(UISpriteAnimation), typeof(TimerTween));
+            TimerTween tween = timer.GetComponent<TimerTween>();
+            tween.openedPositionObject = Obj("TimerOpened", root).transform;
+            tween.closedPositionObject = Obj("TimerClosed", root).transform;
+            Set(controller, "timerSprite", timer.GetComponent<UISpriteAnimation>());
+
+            GameObject sound = PlayboardCallButton("SoundButton", root, controller, "SoundButton", 1, false);
+            Set(controller, "_soundButtonForeground", BoardSprite("Foreground", sound));
+            Set(controller, "_soundLabel", BoardLabel("Label", sound));
+            GameObject music = PlayboardCallButton("MusicButton", root, controller, "MusicButton", 1, false);
+            Set(controller, "_musicButtonForeground", BoardSprite("Foreground", music));
+            Set(controller, "_musicLabel", BoardLabel("Label", music));
+
+            // The pause panel: a tap on its handle or Escape pulls it down and stops the time; Continue sends it up again.
+            GameObject pause = Obj("PausePanel", root, typeof(DraggeblePauseController));
+            GameObject moving = Obj("MovingPanel", pause, typeof(MovingPanelController));
+            moving.transform.localPosition = new Vector3(0f, 1f, 0f);
+            DraggeblePauseController draggable = pause.GetComponent<DraggeblePauseController>();
+            Set(draggable, "_movingPanel", moving);
+            Set(draggable, "_backGround", Obj("PauseBackground", pause, typeof(UISprite)));
+            Set(draggable, "panelSprite", Obj("PanelSprite", moving, typeof(UISlicedSprite)).GetComponent<UISlicedSprite>());
+            Set(draggable, "panelSpriteName", "pause_panel_");
+            Set(draggable, "_speedMoving", 0.05f);
+            Set(moving.GetComponent<MovingPanelController>(), "_draggeblePauseController", draggable);
+            PlayboardCallButton("Continue", moving, controller, "ContinueButton", 1);
+            PlayboardCallButton("QuitYes", moving, controller, "QuitYesButton", 1);
+
+            Set(controller, "backgroundImage", Obj("Background", root, typeof(UITexture)).GetComponent<UITexture>());
+            GameObject scores = Obj("ScoresIndicator", root, typeof(ScoresIndicator));
+            scores.GetComponent<ScoresIndicator>().scoresLabel = BoardLabel("Coins", scores);
+            return root;
+        }
+
+        /// <summary>
+        /// The board under PARENT: a scaler that grows until its corner point meets the screen's
+        /// (then the board is ready), and the grid in it with the panel its units and tower stand on.
+        /// </summary>
+        public static Grid PlayboardBoard(GameObject parent, Camera camera, ObjectFitSizeToCamera.ScaleMode mode, Grid.modeScaleUnit unitMode, out ObjectFitSizeToCamera scaler)
+        {
+            GameObject scalerObject = Obj("Scaler", parent, typeof(ObjectFitSizeToCamera));
+            scaler = scalerObject.GetComponent<ObjectFitSizeToCamera>();
+            scaler.scaleMode = mode;
+            Set(scaler, "_camera", camera);
+            Set(scaler, "_multiplier", 1f);
+            scaler.upRightLocalPoint = Obj("UpRightLocalPoint", scalerObject);
+            scaler.upRightLocalPoint.transform.localPosition = new Vector3(0.5f, 0.4f, 0f);
+            scaler.upRightGlobalPoint = Obj("UpRightGlobalPoint", parent);
+            scaler.upRightGlobalPoint.transform.localPosition = new Vector3(0.6f, 0.48f, 0f);
+            GameObject gridObject = Obj("Grid", scalerObject, typeof(Grid));
+            Grid grid = gridObject.GetComponent<Grid>();
+            grid.scale = 0.2f;
+            grid.scaleMode = unitMode;
+            grid.objectFitSizeToCamera = scaler;
+            grid.panelWithUnits = Obj("PanelWithUnits", gridObject, typeof(UnitStateComponent));
+            Serialized.LeaveEmpty(grid, "cellToMoveFrom", "cellToMoveTo", "cellToMoveOpponentFrom", "cellToMoveOpponentTo");
+            Set(grid, "_backgroundSprite", BoardSprite("BoardBackground", gridObject));
+            return grid;
+        }
+
+        /// <summary>What every scene of the board and the map has: the UI camera, the "Anchor" the preloader hangs on, the sound manager.</summary>
+        public static Camera PlayboardCommon()
+        {
+            GameObject camera = Obj("Camera", null, typeof(Camera), typeof(UICamera));
+            camera.tag = "MainCamera";
+            Obj("Anchor", null);
+            GameObject sounds = Obj("SoundManager", null, typeof(AudioSource), typeof(SoundManager));
+            sounds.GetComponent<SoundManager>().magicCheaterSounds = new[] { (AudioClip)Resources.Load("Sounds/MagicCheater", typeof(AudioClip)) };
+            return camera.GetComponent<Camera>();
+        }
+
+        /// <summary>A spell panel (hidden until the match knows the player may cast): the race's kill spell, freeze and teleport.</summary>
+        private static MagicPanel PlayboardMagicPanel(string name, GameObject parent, SinglePlayerController controller, string killButton, string killCount, MagicEffect killEffect, string killHandler)
+        {
+            GameObject panel = BoardHidden(Obj(name, parent, typeof(MagicPanel)));
+            List<MagicIcon> icons = new List<MagicIcon>
+            {
+                PlayboardSpellButton(panel, controller, killButton, killCount, killEffect, killHandler),
+                PlayboardSpellButton(panel, controller, "TestButton_Freeze", "FreezeCount", MagicEffect.Freeze, "OnClickFreezeButton"),
+                PlayboardSpellButton(panel, controller, "TestButton_Teleport", "TeleportCount", MagicEffect.Teleport, "OnClickTeleportAllyUnitButton")
+            };
+            Set(panel.GetComponent<MagicPanel>(), "_icons", icons);
+            PlayboardCallButton("CancelMagic", panel, controller, "CancelMagicButton", 1);
+            return panel.GetComponent<MagicPanel>();
+        }
+
+        private static MagicIcon PlayboardSpellButton(GameObject panel, SinglePlayerController controller, string name, string count, MagicEffect effect, string handler)
+        {
+            GameObject button = Obj(name, panel, typeof(MagicIcon), typeof(UIButtonMessage));
+            PlayboardButton(button, controller.gameObject, handler);
+            BoardLabel(count, button);
+            BoardHidden(Obj("LoadingAnimation", button, typeof(UISprite)));
+            MagicIcon icon = button.GetComponent<MagicIcon>();
+            Set(icon, "_magicEffect", effect);
+            Set(icon, "_activeName", effect + "_active");
+            Set(icon, "_inactiveName", effect + "_inactive");
+            Set(icon, "_iconSprite", BoardSprite("Icon", button));
+            Set(icon, "_iconHighlightSprite", BoardHidden(Obj("Highlight", button, typeof(UISprite))).GetComponent<UISprite>());
+            return icon;
+        }
+
+        /// <summary>A scene button: a tap calls the controller's "OnClick" + BUTTONNAME with VALUE; its label shows its name.</summary>
+        private static GameObject PlayboardCallButton(string name, GameObject parent, MonoBehaviour controller, string buttonName, int value, bool labelled = true)
+        {
+            GameObject o = Obj(name, parent, typeof(Button));
+            Button button = o.GetComponent<Button>();
+            button.controller = controller;
+            button.buttonName = buttonName;
+            button.buttonValue = value;
+            if (labelled)
+            {
+                BoardLabel("Label", o, name);
+            }
+            return o;
+        }
+
+        /// <summary>Makes O's UIButtonMessage send HANDLER to TARGET.</summary>
+        private static void PlayboardButton(GameObject o, GameObject target, string handler)
+        {
+            UIButtonMessage message = o.GetComponent<UIButtonMessage>();
+            message.target = target;
+            message.functionName = handler;
+        }
+    }
+}
