@@ -33,6 +33,11 @@ namespace Host
             // Each PlayerPrefs file is a device of its own, so two starts on this machine are two players.
             Engine.DeviceId += "-" + Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(Engine.PlayerPrefsPath))).Substring(0, 8).ToLowerInvariant();
             Tables.Install();
+            // GAME_PUSH: a push message (its JSON) the game is started with, as by a tap on its notification.
+            if (Environment.GetEnvironmentVariable("GAME_PUSH") != null)
+            {
+                AndroidPushMessagesImplementor.DeliverMessage(Environment.GetEnvironmentVariable("GAME_PUSH"));
+            }
             Engine.LoadScene(scene);
             Run(new Commands(), System.Console.In);
             Engine.Quit();

@@ -502,9 +502,9 @@ public class EditorLevelsController : SceneController
 		PlayerPrefs.Save();
 		
 		var dataLevelInfo = (Dictionary<string, object>) _levelsInfo[currentLevelNumber];
-		// The level is stored as a copy, so further edits do not change the saved entry until the
-		// next save.
-		dataLevelInfo["level_data"] = new Dictionary<string, object>(_currentLevelData);
+		// The level is stored as a copy, its tower and boss entries too, so further edits do not
+		// change the saved entry until the next save.
+		dataLevelInfo["level_data"] = Json.Deserialize(Json.Serialize(_currentLevelData));
 		
 		_ReWriteLevels();
 	}

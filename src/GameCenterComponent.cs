@@ -29,6 +29,8 @@ public class GameCenterComponent : SocialComponent
 
     public override void Login(string scope = "")
     {
+        _ListenAuthenticateProcess();
+        Social.localUser.Authenticate(_ProcessAuthenticationSuccess);
     }
 
     //Set a timer for 20 seconds for the user to complete authentication

@@ -1377,6 +1377,9 @@ public class OnlinePlayerController : Game.SceneController
 	{
 		if (!_isJoinToRoom) {
 			PlayerPrefs.SetInt("EMULATOR", 5);
+			// The single-player controller plays the level of that number, against the other race.
+			PlayerPrefs.SetInt("levelNumber", PlayerPrefs.GetInt("EMULATOR"));
+			PlayerPrefs.SetString("opponentsRace", World.GetPlayerRace() == World.Race.PAPIRUS ? "0" : "1");
 			_CloseConnectionToServer();
 			LoadScene("MultiplayerEmulator");
 		}

@@ -54,9 +54,9 @@ public class PlayerRedactorController : SinglePlayerController {
 
 	public override string GetChapterInfoString()
 	{
-		// The saved race string, mapped through the grid, names the level folder; only the first
-		// line of its main.txt is returned, and a missing file throws.
-		string levelName = PlayerPrefs.GetString("playersRace");
+		// The editor's race, mapped through the grid, names the folder of the file the editor wrote;
+		// only the first line of its main.txt is returned, and a missing file throws.
+		string levelName = PlayerPrefs.GetString("playerRaceRedactor", "0");
 		levelName = Grid.GetInstance().GetRaceString(levelName);
 
 		string pathDir = Application.persistentDataPath + "/Levels/" + levelName + "/main.txt"; 

@@ -131,7 +131,7 @@ public class ReconnectorComponent : SceneComponent {
     }
 
     private void _DisableListenerOfGetPlayerInfo() {
-        RemoveListener("on_receive_player_info", _OnGetPlayerInfoFinished);
+        _controller.RemoveListener("on_receive_player_info", _OnGetPlayerInfoFinished);
     }
 
     private void _SendMessageToOpponentAboutSuccessReconnect() {
@@ -157,7 +157,7 @@ public class ReconnectorComponent : SceneComponent {
     }
 
     private void _DisableListenerOfApplyOpponentStrokeAfterReconnect() {
-        RemoveListener("on_apply_opponent_stroke_after_reconnect", _OnApplyOpponentStrokeAfterReconnect);
+        _controller.RemoveListener("on_apply_opponent_stroke_after_reconnect", _OnApplyOpponentStrokeAfterReconnect);
     }
 
     private void _InitializeGameServerPlayersActivity() {

@@ -52,7 +52,7 @@ public class UnitStateComponent : MonoBehaviour
     {
         Grid grid = Grid.GetInstance();
         TowerComponent towerComponent = grid.GeTowerComponent();
-        if (!towerComponent)
+        if (!towerComponent || towerComponent.towerCell == null)
         {
             return;
         }

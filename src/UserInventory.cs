@@ -39,6 +39,15 @@ public class UserInventory : Norveren.SceneComponent
         _Refresh();
     }
 
+    // The storage outlives the scene: a list left behind must not be rebuilt.
+    void OnDestroy()
+    {
+        if (_userStorage != null)
+        {
+            _userStorage.RemoveListener("on_synchronize_storage", _OnSynchronizeStorage);
+        }
+    }
+
     private void _Refresh()
     {
         // The list is rebuilt on every storage synchronization event.
@@ -73,7 +82,7 @@ public class UserInventory : Norveren.SceneComponent
 
     private void _DestroyOldListPrefabs()
     {
-        UIDragPanelContents[] oldPrefabs = dragablePanel.GetComponentsInChildren<UIDragPanelContents>();
+        UIDragPanelContents[] oldPrefabs = dragablePanel.GetComponentsInChildren<UIDragPanelContents>(true);
 
         foreach(UIDragPanelContents prefab in oldPrefabs)
         {

@@ -226,7 +226,7 @@ namespace Host
         {
             GameObject button = Obj(name, window, typeof(UIButtonSound), typeof(UIButtonMessage));
             BoardSprite("Background", button);
-            BoardLabel("Label", button);
+            BoardLabel(name + "Label", button);
             UIButtonMessage message = button.GetComponent<UIButtonMessage>();
             message.target = window;
             message.functionName = handler;
@@ -245,7 +245,6 @@ namespace Host
             for (int i = 1; i <= 36; i++)
             {
                 GameObject point = Obj("LevelPoint" + i, root, typeof(LevelPointButton));
-                point.transform.localPosition = new Vector3(0f, 0.1f * i, 0f);
                 LevelPointButton button = point.GetComponent<LevelPointButton>();
                 button.buttonName = "LevelPointButton";
                 Set(button, "_unlockedLevelButton", Obj("Unlocked", point, typeof(UISprite)));

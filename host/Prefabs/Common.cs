@@ -48,7 +48,9 @@ namespace Host
         [Prefab("Prefabs/NoFriendsDialog")]
         private static GameObject CommonNoFriendsDialog()
         {
-            return DialogPrefab("NoFriendsDialog", ("Invite", "OnClickInviteButton"), ("SwitchPlatform", "OnClickSwitchPlatworm"), ("Close", "OnClickHome"));
+            GameObject root = DialogPrefab("NoFriendsDialog", ("Invite", "OnClickInviteButton"), ("SwitchPlatform", "OnClickSwitchPlatworm"), ("Close", "OnClickHome"));
+            root.transform.Find("Message").GetComponent<UILabel>().text = "None of your friends plays yet. Invite them!";
+            return root;
         }
 
         [Prefab("Prefabs/InviteFriendsDialog")]

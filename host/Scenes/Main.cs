@@ -11,6 +11,8 @@ namespace Host
         {
             GameObject sound = Obj("SoundManager", null, typeof(AudioSource), typeof(SoundManager));
             sound.GetComponent<AudioSource>().clip = Resources.Load<AudioClip>("Music/MainMenu");
+            // The sound manager lives on from here into the match scenes, with the sounds they play.
+            sound.GetComponent<SoundManager>().magicCheaterSounds = new[] { (AudioClip)Resources.Load("Sounds/MagicCheater", typeof(AudioClip)) };
 
             GameObject root = Obj("MainSceneController", null, typeof(UIRoot), typeof(MainSceneController));
             MainSceneController controller = root.GetComponent<MainSceneController>();
@@ -84,27 +86,40 @@ namespace Host
             statistics.transform.localPosition = new Vector3(0f, 300f, 0f);
             statistics.closedPositionPoint = MainPoint("StatisticsPanelClosed", root, 0f, 300f);
             statistics.openedPositionPoint = MainPoint("StatisticsPanelOpened", root, 0f, 0f);
+            SocialRanking(statistics);
+            // The inventory lists into its panel's grid; it lives on the sliding panel, which is up from the start.
             GameObject inventoryPanel = Obj("InventoryPanel", missions.gameObject);
+            missions.gameObject.AddComponent<UserInventory>().dragablePanel = Obj("Grid", inventoryPanel, typeof(UIGrid));
             inventoryPanel.SetActive(false);
             Set(controller, "_inventoryPanel", inventoryPanel);
             GameObject dailyPanel = Obj("DailyTasksPanel", missions.gameObject, typeof(DailyTaskViewSceneComponent));
             Set(controller, "_dailyTasksPanel", dailyPanel);
             DailyTaskViewSceneComponent dailyView = dailyPanel.GetComponent<DailyTaskViewSceneComponent>();
             Set(dailyView, "_collectedStarsLabel", Obj("CollectedStars", dailyPanel, typeof(UILabel)).GetComponent<UILabel>());
-            Set(dailyView, "_challengeInfoLabel", Obj("ChallengeInfo", dailyPanel, typeof(UILabel)).GetComponent<UILabel>());
+            UILabel challenge = Obj("ChallengeInfo", dailyPanel, typeof(UILabel)).GetComponent<UILabel>();
+            challenge.text = "Collect 10 stars in matches:";
+            Set(dailyView, "_challengeInfoLabel", challenge);
             Set(dailyView, "timeLabel", Obj("Timer", dailyPanel, typeof(UILabel)).GetComponent<UILabel>());
             List<GameObject> days = new List<GameObject>();
             for (int i = 1; i <= 7; i++)
             {
                 GameObject day = Obj("Day" + i, dailyPanel);
                 Obj("DayGift", day, typeof(UILabel));
-                Obj("DayLabel", day, typeof(UILabel));
+                Obj("DayLabel", day, typeof(UILabel)).GetComponent<UILabel>().text = "Day " + i;
                 Obj("Completed", day, typeof(UISprite)).GetComponent<UISprite>().enabled = false;
                 Obj("DaySprite", day, typeof(UISprite));
                 days.Add(day);
             }
             Set(dailyView, "_dailyTaskDays", days);
+            // The gift dialog: its gifts' grid, the video bonus button and the button that closes it.
             GameObject giftDialog = Obj("DailyGiftDialog", dailyPanel, typeof(DailyTaskDialogSceneComponent));
+            DailyTaskDialogSceneComponent dialog = giftDialog.GetComponent<DailyTaskDialogSceneComponent>();
+            UILabel title = Obj("Title", giftDialog, typeof(UILabel)).GetComponent<UILabel>();
+            title.text = "Your daily gift";
+            Set(dialog, "_titleDialog", title);
+            Set(dialog, "_giftGrid", Obj("Gifts", giftDialog, typeof(UIGrid)).GetComponent<UIGrid>());
+            Set(dialog, "adColonyBonusButton", DailyButton("BonusButton", giftDialog, root, "OnClickAdColonyBonusButton", "x2 for a video"));
+            DailyButton("OkButton", giftDialog, giftDialog, "OnClickButtonYes", "OK");
             giftDialog.SetActive(false);
 
             ContentUtilityComponent content = Obj("ContentUtility", root, typeof(ContentUtilityComponent)).GetComponent<ContentUtilityComponent>();
@@ -121,6 +136,16 @@ namespace Host
                 Obj("ArrowLeft", root, typeof(UISprite)).GetComponent<UISprite>(),
                 Obj("ArrowRight", root, typeof(UISprite)).GetComponent<UISprite>(),
             };
+        }
+
+        /// <summary>A button with its label, sending HANDLER to TARGET.</summary>
+        private static GameObject DailyButton(string name, GameObject parent, GameObject target, string handler, string text)
+        {
+            GameObject button = Obj(name, parent, typeof(UIButtonMessage));
+            button.GetComponent<UIButtonMessage>().target = target;
+            button.GetComponent<UIButtonMessage>().functionName = handler;
+            Obj("Label", button, typeof(UILabel)).GetComponent<UILabel>().text = text;
+            return button;
         }
 
         /// <summary>A marker transform at (X, Y) in the parent.</summary>

@@ -16,7 +16,7 @@ namespace Host
         /// <summary>
         /// The match scene with a controller of the type given (SinglePlayerController or a subclass):
         /// the camera, the board, the stars, the buttons (Shuffle, Ready, Pass, Surrender, the tie's
-        /// Scissors/Stone/Paper, Sound, Music, the pause panel's Continue and QuitYes), the spell panels
+        /// Scissors/Stone/Paper, Sound, Music, the pause panel's PauseContinue and PauseQuit), the spell panels
         /// and the indicators. Returns the controller's object.
         /// </summary>
         public static GameObject Playboard(Type controllerType)
@@ -71,10 +71,10 @@ namespace Host
 
             GameObject sound = PlayboardCallButton("SoundButton", root, controller, "SoundButton", 1, false);
             Set(controller, "_soundButtonForeground", BoardSprite("Foreground", sound));
-            Set(controller, "_soundLabel", BoardLabel("Label", sound));
+            Set(controller, "_soundLabel", BoardLabel("SoundLabel", sound));
             GameObject music = PlayboardCallButton("MusicButton", root, controller, "MusicButton", 1, false);
             Set(controller, "_musicButtonForeground", BoardSprite("Foreground", music));
-            Set(controller, "_musicLabel", BoardLabel("Label", music));
+            Set(controller, "_musicLabel", BoardLabel("MusicLabel", music));
 
             // The pause panel: a tap on its handle or Escape pulls it down and stops the time; Continue sends it up again.
             GameObject pause = Obj("PausePanel", root, typeof(DraggeblePauseController));
@@ -87,8 +87,8 @@ namespace Host
             Set(draggable, "panelSpriteName", "pause_panel_");
             Set(draggable, "_speedMoving", 0.05f);
             Set(moving.GetComponent<MovingPanelController>(), "_draggeblePauseController", draggable);
-            PlayboardCallButton("Continue", moving, controller, "ContinueButton", 1);
-            PlayboardCallButton("QuitYes", moving, controller, "QuitYesButton", 1);
+            PlayboardCallButton("PauseContinue", moving, controller, "ContinueButton", 1, false);
+            PlayboardCallButton("PauseQuit", moving, controller, "QuitYesButton", 1, false);
 
             Set(controller, "backgroundImage", Obj("Background", root, typeof(UITexture)).GetComponent<UITexture>());
             GameObject scores = Obj("ScoresIndicator", root, typeof(ScoresIndicator));
@@ -163,7 +163,7 @@ namespace Host
             return icon;
         }
 
-        /// <summary>A scene button: a tap calls the controller's "OnClick" + BUTTONNAME with VALUE; its label shows its name.</summary>
+        /// <summary>A scene button: a tap calls the controller's "OnClick" + BUTTONNAME with VALUE; its label (NAME + "Label") shows its name.</summary>
         private static GameObject PlayboardCallButton(string name, GameObject parent, MonoBehaviour controller, string buttonName, int value, bool labelled = true)
         {
             GameObject o = Obj(name, parent, typeof(Button));
@@ -173,7 +173,7 @@ namespace Host
             button.buttonValue = value;
             if (labelled)
             {
-                BoardLabel("Label", o, name);
+                BoardLabel(name + "Label", o, name);
             }
             return o;
         }

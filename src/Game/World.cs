@@ -330,7 +330,8 @@ namespace Game
         }
 
         /// <summary>
-        /// The persistent client of the invite server, created on the first call.
+        /// The persistent client of the invite server, created on the first call from its prefab,
+        /// which holds the server's address.
         /// </summary>
         public InviteServiceSceneComponent GetInviteServiceInstance()
         {
@@ -339,8 +340,8 @@ namespace Game
                 return InviteServiceSceneComponent.instance;
             }
 
-            GameObject inviteService = new GameObject("InviteService");
-            return inviteService.AddComponent<InviteServiceSceneComponent>();
+            GameObject inviteService = (GameObject)Object.Instantiate(Resources.Load("Prefabs/InviteService"));
+            return inviteService.GetComponent<InviteServiceSceneComponent>();
         }
 
         #endregion
@@ -360,11 +361,16 @@ namespace Game
             _ListenGameUser();
         }
 
+        /// <summary>
+        /// The push service starts with GameUser: it registers this device for each cloud user
+        /// GameUser reports and hands push invites to the invite service.
+        /// </summary>
         private void _ListenGameUser()
         {
             _gameUser = GameUser.GetInstanse();
             _gameUser.AddListener(GameUser.EVENT_ON_CLOUD_USER_INIT, _OnCloudUserInit);
             _gameUser.AddListener(GameUser.EVENT_ON_CLOUD_USER_REGISTER, _OnCloudUserInit);
+            PushMessagesService.GetInstance();
         }
 
         private void _OnFirstCheckInternet(GameEvent evt)

@@ -1,7 +1,7 @@
 // Stand-in of the maker's cloud REST service (a game's server): an HTTP server on 127.0.0.1 that keeps
-// app sessions, users with their products, profiles, friends, devices and pushes, and computes every
-// answer from the GET requests that the game's Norveren.Cloud classes send. Stock lists, app keys,
-// watched statistics and dictionaries are seeded from cloud.json.
+// app sessions, users with their products, profiles, friends and devices, and computes every answer
+// from the GET requests that the game's Norveren.Cloud classes send. Stock lists, app keys, watched
+// statistics and dictionaries are seeded from cloud.json.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -88,6 +88,20 @@ namespace CloudServer
             }
         }
 
+        /// <summary>
+        /// The game server's look-up of a player by social code (the maker's servers share the users,
+        /// at /server/user/CODE/): the id and profile name of the latest account with that code, or
+        /// the code and "" when there is none.
+        /// </summary>
+        public (string id, string name) FindUser(string code)
+        {
+            lock (_lock)
+            {
+                Account account = _accounts.LastOrDefault(a => a.Code == code);
+                return account == null ? (code, "") : (account.Id, account.Profile.GetValueOrDefault("name") ?? "");
+            }
+        }
+
         /// <summary>The stored count of a user's product, or null when it has none.</summary>
         public long? Count(string userId, string obj)
         {
@@ -151,6 +165,11 @@ namespace CloudServer
             {
                 return _Auth(r);
             }
+            if (p is ["server", "user", string code])
+            {
+                (string id, string name) = FindUser(code);
+                return new JsonObject { ["id"] = id, ["name"] = name };
+            }
             _CheckSession(r, p is ["user", _, "storage", "bulk", _] ? "values" : p is ["user", _, "friends", "bulk", "add"] ? "friendsIDs" : null);
             switch (p)
             {
@@ -199,7 +218,7 @@ namespace CloudServer
                     foreach (KeyValuePair<string, object> value in r.Map("values"))
                     {
                         Product product = _Product(user, value.Key);
-                        product.Count = (action == "storage/bulk/add" ? product.Count : 0) + Request.Long(value.Value);
+                        product.Count = (action == "storage/bulk/add" ? product.Count : 0) + Request.Number(value.Value);
                         touched.Add(product);
                     }
                     return _Items(user, touched);
@@ -243,8 +262,7 @@ namespace CloudServer
                 case "device/unregister":
                     return new JsonObject { ["status"] = user.Devices.Remove(r.Str("id")) };
                 case "push/add":
-                    object message = r.Params.TryGetValue("object", out object o) ? o : null;
-                    _Account(r.Str("recipient")).Pushes.Add(message as string ?? string.Join("&", r.Map("object").Select(m => m.Key + "=" + m.Value)));
+                    _Account(r.Str("recipient"));
                     return new JsonObject { ["status"] = true };
             }
             throw new Failure("404", "No such method");
@@ -356,7 +374,7 @@ namespace CloudServer
                 throw new Failure("403", "Wrong token");
             }
             string refusal = item["category"].ToString() == "paid_content" ? "Sold for real money only"
-                : item["need"].AsObject().Any(need => _Product(user, need.Key, false).Count < need.Value.GetValue<decimal>()) ? "Not enough products" : null;
+                : item["need"].AsObject().Any(need => (user.Products.FirstOrDefault(p => p.Obj == need.Key)?.Count ?? 0) < need.Value.GetValue<decimal>()) ? "Not enough products" : null;
             if (refusal != null)
             {
                 return new JsonObject { ["status"] = false, ["reward"] = new JsonObject(), ["error"] = new JsonObject { ["code"] = "403", ["message"] = refusal } };
@@ -402,17 +420,14 @@ namespace CloudServer
             }
         }
 
-        /// <summary>The user's product OBJ; a missing one is created with 0 when STORE is set.</summary>
-        private Product _Product(Account user, string obj, bool store = true)
+        /// <summary>The user's product OBJ; a missing one is stored with 0.</summary>
+        private Product _Product(Account user, string obj)
         {
             Product product = user.Products.FirstOrDefault(p => p.Obj == obj);
             if (product == null)
             {
                 product = new Product { Id = (++_productIds).ToString(), Obj = obj };
-                if (store)
-                {
-                    user.Products.Add(product);
-                }
+                user.Products.Add(product);
             }
             return product;
         }
@@ -455,7 +470,6 @@ namespace CloudServer
             public readonly Dictionary<string, string> Profile = new Dictionary<string, string>();
             public readonly List<string> Friends = new List<string>();
             public readonly List<string> Devices = new List<string>();
-            public readonly List<string> Pushes = new List<string>();
         }
 
         private class Product
@@ -541,10 +555,10 @@ namespace CloudServer
 
             public long Long(string key)
             {
-                return Long(Str(key));
+                return Number(Str(key));
             }
 
-            public static long Long(object value)
+            public static long Number(object value)
             {
                 if (!decimal.TryParse(value as string, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out decimal number))
                 {

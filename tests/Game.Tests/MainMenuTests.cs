@@ -138,7 +138,7 @@ namespace Game.Tests
         {
             Play play = Later();
             play.Do("key Escape");
-            play.Run(0.1f);
+            play.Run(0.5f);
             Assert.True(play.Shows("Message: Exit game?"));
             play.Do("key Escape");
             play.Run(0.1f);

@@ -128,6 +128,17 @@ namespace UnityEngine
             return exists != null;
         }
 
+        // Equals(null) is true for a destroyed object too, as in the engine; the hash stays the object's.
+        public override bool Equals(object other)
+        {
+            return (other == null || other is Object) && this == (Object)other;
+        }
+
+        public override int GetHashCode()
+        {
+            return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
+        }
+
         public override string ToString()
         {
             return destroyed ? "null" : name + " (" + GetType().FullName + ")";

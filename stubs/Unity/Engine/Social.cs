@@ -1,5 +1,6 @@
-// Part of the stand-in of the Unity engine: Social (GameCenter), signed in from GAME_SOCIAL_ACCOUNT ("id|name|avatarUrl").
+// Part of the stand-in of the Unity engine: Social (GameCenter), signed in from GAME_SOCIAL_ACCOUNT ("id|name|avatarUrl") with the friends GAME_SOCIAL_FRIENDS names.
 using System;
+using System.Linq;
 using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine
@@ -41,13 +42,16 @@ namespace UnityEngine
             user = null;
         }
 
-        // The account the setting names, signed in; without the setting, nobody.
+        // The account the setting names, signed in by Authenticate (on the next frame); without the setting, nobody.
+        // Its friends are the ones GAME_SOCIAL_FRIENDS names.
         private sealed class LocalUser : ILocalUser
         {
+            private readonly bool _known;
+
             internal LocalUser(string setting)
             {
                 string[] parts = (setting ?? "").Split('|');
-                authenticated = parts[0].Length > 0;
+                _known = parts[0].Length > 0;
                 id = parts[0];
                 userName = parts.Length > 1 ? parts[1] : "";
             }
@@ -61,16 +65,43 @@ namespace UnityEngine
                 get { return null; }
             }
 
-            public bool authenticated { get; }
+            public bool authenticated { get; private set; }
 
             public IUserProfile[] friends
             {
-                get { return new IUserProfile[0]; }
+                get { return authenticated ? SocialSetting.Friends().Select(f => (IUserProfile)new Friend(f.id, f.name)).ToArray() : new IUserProfile[0]; }
+            }
+
+            public void Authenticate(Action<bool> callback)
+            {
+                PluginCallbacks.NextFrame(() =>
+                {
+                    authenticated = _known;
+                    callback?.Invoke(authenticated);
+                });
             }
 
             public void LoadFriends(Action<bool> callback)
             {
                 callback?.Invoke(authenticated);
+            }
+        }
+
+        private sealed class Friend : IUserProfile
+        {
+            internal Friend(string id, string userName)
+            {
+                this.id = id;
+                this.userName = userName;
+            }
+
+            public string id { get; }
+
+            public string userName { get; }
+
+            public Texture2D image
+            {
+                get { return null; }
             }
         }
     }
@@ -92,6 +123,8 @@ namespace UnityEngine.SocialPlatforms
         bool authenticated { get; }
 
         IUserProfile[] friends { get; }
+
+        void Authenticate(Action<bool> callback);
 
         void LoadFriends(Action<bool> callback);
     }

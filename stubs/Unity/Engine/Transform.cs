@@ -187,7 +187,7 @@ namespace UnityEngine
             return children.ToArray().GetEnumerator();
         }
 
-        internal Vector3 TransformPoint(Vector3 point)
+        public Vector3 TransformPoint(Vector3 point)
         {
             Vector3 inParent = _localPosition + _localRotation * Vector3.Scale(_localScale, point);
             return (object)parentField == null ? inParent : parentField.TransformPoint(inParent);

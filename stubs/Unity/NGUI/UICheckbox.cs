@@ -3,11 +3,15 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// A check box. Setting isChecked to another value raises onStateChange.
+/// A check box. A click toggles it; setting isChecked to another value raises onStateChange and
+/// sends functionName (with the state) to eventReceiver.
 /// </summary>
 public class UICheckbox : MonoBehaviour
 {
     public Action<bool> onStateChange;
+
+    public GameObject eventReceiver;
+    public string functionName = "OnActivate";
 
     [SerializeField] private bool _isChecked;
 
@@ -26,6 +30,18 @@ public class UICheckbox : MonoBehaviour
             {
                 onStateChange(value);
             }
+            if (eventReceiver != null && !string.IsNullOrEmpty(functionName))
+            {
+                eventReceiver.SendMessage(functionName, value, SendMessageOptions.DontRequireReceiver);
+            }
+        }
+    }
+
+    private void OnClick()
+    {
+        if (enabled)
+        {
+            isChecked = !isChecked;
         }
     }
 }

@@ -4,7 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// A text field. Setting text shows it in label and raises OnTextChanged when it changes;
-/// setting selected raises OnSelected when it changes. onSubmit is called by whoever submits.
+/// setting selected raises OnSelected when it changes, and a field just selected goes on from the text
+/// its label shows. onSubmit is called by whoever submits.
 /// </summary>
 public class UIInput : MonoBehaviour
 {
@@ -67,6 +68,10 @@ public class UIInput : MonoBehaviour
             {
                 OnSelected(this, value);
             }
+            if (value && label != null)
+            {
+                _text = label.text;
+            }
         }
     }
 
@@ -79,12 +84,16 @@ public class UIInput : MonoBehaviour
         }
     }
 
-    /// <summary>Return submits the selected field's text.</summary>
+    /// <summary>Return submits the selected field's text and leaves the field.</summary>
     private void Update()
     {
-        if (_selected && Input.GetKeyDown(KeyCode.Return) && onSubmit != null)
+        if (_selected && Input.GetKeyDown(KeyCode.Return))
         {
-            onSubmit(_text);
+            if (onSubmit != null)
+            {
+                onSubmit(_text);
+            }
+            selected = false;
         }
     }
 }

@@ -125,12 +125,21 @@ namespace Facebook.Unity
         }
 
         /// <summary>
-        /// Nothing can be posted, so every share answers "cancelled".
+        /// Posts to the wall of the account logged in: answers the post's "id", or "error" when
+        /// that account is not the one the setting names (any more).
         /// </summary>
         public static void ShareLink(string link, string name, string description, string picture, Action<IDictionary<string, object>> callback)
         {
             Dictionary<string, object> result = new Dictionary<string, object>();
-            result["cancelled"] = true;
+            SocialSetting.User account = SocialSetting.Account();
+            if (!IsLoggedIn || account == null || account.id != _userId)
+            {
+                result["error"] = "not logged in";
+            }
+            else
+            {
+                result["id"] = _userId + "_" + link;
+            }
             PluginCallbacks.NextFrame(() => Answer(callback, result));
         }
 
