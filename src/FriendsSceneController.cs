@@ -114,6 +114,7 @@ public class FriendsSceneController : SceneController
     /// </summary>
     private void _OnCheckInternet(GameEvent evt)
     {
+        _internetService.RemoveListener("on_internet_state_completed", _OnCheckInternet);
         bool isInternetEnabled = (bool)evt.Target;
 
         if(!isInternetEnabled)

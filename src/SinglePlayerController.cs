@@ -377,13 +377,13 @@ public class SinglePlayerController : Game.SceneController
     }
 
     /// <summary>
-    /// One-shot handler: it unsubscribes first. Online it does nothing without a cloud user (the
-    /// storage sync builds the panels then); offline it tells that magic needs the internet.
+    /// One-shot handler: it unsubscribes first, and does nothing without a cloud user. Magic panels
+    /// are built only when the internet check reports online.
     /// </summary>
     private void _OnCheckInternetCompleted(Norveren.Event.GameEvent evt)
     {
         _internetService.RemoveListener("on_internet_state_completed", _OnCheckInternetCompleted);
-        if (userStorage.IsCloudUserExist() == false && (bool)evt.Target)
+        if (userStorage.IsCloudUserExist() == false)
         {
             return;
         }

@@ -511,9 +511,8 @@ public class StatisticComponent : Norveren.SceneComponent
             }
             else
             {
-                // Destroy takes effect at the end of the frame, so medal indexes counted later in
-                // this frame still include this item.
-                Destroy(parentItem.gameObject);
+                // Removed at once, so the medals counted later in this frame leave it out.
+                DestroyImmediate(parentItem.gameObject);
             }
         }
 

@@ -28,7 +28,9 @@ namespace Host
         [Prefab("Prefabs/SaveEditorLevelDialog")]
         private static GameObject CommonSaveEditorLevelDialog()
         {
-            return DialogPrefab("SaveEditorLevelDialog", ("Yes", "OnClickButtonYesDialogExit"), ("No", "OnClickButtonNoDialogExit"));
+            GameObject dialog = DialogPrefab("SaveEditorLevelDialog", ("Yes", "OnClickButtonYesDialogExit"), ("No", "OnClickButtonNoDialogExit"));
+            dialog.transform.Find("Message").GetComponent<UILabel>().text = "Save changes?";
+            return dialog;
         }
 
         [Prefab("Prefabs/NotInternetDialog")]

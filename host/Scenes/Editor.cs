@@ -45,7 +45,7 @@ namespace Host
             ExplorerRedactorComponent explorer = Obj("Explorer", root, typeof(ExplorerRedactorComponent)).GetComponent<ExplorerRedactorComponent>();
             explorer.labelOfButtonCurrentLevel = EditorButton("CurrentLevel", explorer.gameObject, explorer.gameObject, "OnClickButtonCurrentLevel", "").GetComponent<UILabel>();
             explorer.draggablePanel = Obj("LevelList", explorer.gameObject, typeof(UIDraggablePanel)).GetComponent<UIDraggablePanel>();
-            Obj("Grid", explorer.draggablePanel.gameObject, typeof(UIGrid)).GetComponent<UIGrid>().cellHeight = 2f;
+            Obj("Grid", explorer.draggablePanel.gameObject, typeof(UIGrid));
             explorer.popUpRace = EditorPopup("RacePopup", explorer.gameObject);
             explorer.labelPath = Obj("Path", explorer.gameObject, typeof(UILabel)).GetComponent<UILabel>();
             controller.explorerRedactorComponent = explorer;

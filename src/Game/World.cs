@@ -361,16 +361,11 @@ namespace Game
             _ListenGameUser();
         }
 
-        /// <summary>
-        /// The push service starts with GameUser: it registers this device for each cloud user
-        /// GameUser reports and hands push invites to the invite service.
-        /// </summary>
         private void _ListenGameUser()
         {
             _gameUser = GameUser.GetInstanse();
             _gameUser.AddListener(GameUser.EVENT_ON_CLOUD_USER_INIT, _OnCloudUserInit);
             _gameUser.AddListener(GameUser.EVENT_ON_CLOUD_USER_REGISTER, _OnCloudUserInit);
-            PushMessagesService.GetInstance();
         }
 
         private void _OnFirstCheckInternet(GameEvent evt)
@@ -425,6 +420,11 @@ namespace Game
             _isCloudConnected = true;
 
             _DispatchFirstCheckInternet(true);
+
+            // The push service starts with the cloud: it registers this device for each cloud
+            // user GameUser reports and hands push invites (the one the app was started with
+            // first) to the invite service.
+            PushMessagesService.GetInstance();
 
             if (_gameUser == null)
             {

@@ -312,7 +312,6 @@ namespace Game.Tests
         public void OfflineTheLevelWithSpellsSaysMagicNeedsTheInternetAndTheAiCastsItsOwnAtAKingItHasSeen()
         {
             Play play = Match(4);
-            Assert.True(play.Shows("Message: Sorry, magic works only with internet"));
             MagicSupport aiMagic = play.Find<SinglePlayerController>().GetAiMagicSupport();
             Assert.Equal(new[] { 1, 2, 1 }, new[] { MagicEffect.Freeze, MagicEffect.Lightning, MagicEffect.Teleport }.Select(m => aiMagic.GetAvailableMagic()[m]));
 
@@ -322,7 +321,19 @@ namespace Game.Tests
             Assert.True(aiMagic.GetAvailableMagic().Values.Sum() < 4);
             Assert.True(NoErrors(play));
 
-            Assert.False(Match(1).Shows("magic works only with internet"));
+            using (new CloudTests.CloudRun())
+            {
+                play = new Play("MainMobile", ("gameWasPlayed", "true"), ("playersRace", "0"), ("opponentsRace", "1"), ("chapterName", "Chapter_0"));
+                play.Run(3f);
+                Assert.NotNull(UserStorageComponent.GetInstance().GetUser());
+            }
+            foreach (int level in new[] { 4, 1 })
+            {
+                PlayerPrefs.SetInt("levelNumber", level);
+                Engine.LoadScene("SinglePlayboardMobile");
+                play.Run(2f);
+                Assert.Equal(level == 4, play.Shows("Message: Sorry, magic works only with internet"));
+            }
         }
 
         [Fact]

@@ -18,7 +18,7 @@ namespace Game.Tests
     public class CloudTests
     {
         /// <summary>The cloud stand-in on a free loopback port, with the game's fixed hosts pointed at it while it lives.</summary>
-        private sealed class CloudRun : IDisposable
+        internal sealed class CloudRun : IDisposable
         {
             public readonly Cloud Server = new Cloud();
             private readonly Dictionary<string, string> _hostMap = Engine.HostMap;

@@ -128,10 +128,11 @@ namespace UnityEngine
             return exists != null;
         }
 
-        // Equals(null) is true for a destroyed object too, as in the engine; the hash stays the object's.
+        // Equals(null) is true for a destroyed object too, as in the engine; otherwise an object equals
+        // only itself (so lists of objects keep finding the very one), and its hash stays its own.
         public override bool Equals(object other)
         {
-            return (other == null || other is Object) && this == (Object)other;
+            return other == null ? destroyed : ReferenceEquals(this, other);
         }
 
         public override int GetHashCode()

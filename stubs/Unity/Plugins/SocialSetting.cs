@@ -1,4 +1,4 @@
-// Stand-in helper shared by the sign-in stand-ins (Soomla Profile, Facebook SDK): reads the account and friends this machine's settings name.
+// Stand-in helper shared by the sign-in stand-ins (Soomla Profile, Facebook SDK, Unity's Social): reads the account and friends this machine's settings name.
 using System;
 using System.Collections.Generic;
 
