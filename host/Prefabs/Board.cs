@@ -207,7 +207,10 @@ namespace Host
             Set(dialog, "titleLabel", BoardLabel("Title", root));
             Set(dialog, "nextButton", BoardResultButton("NextButton", root, "OnClickNextButton"));
             Set(dialog, "replayButton", BoardResultButton("ReplayButton", root, "OnClickReplayButton"));
-            Set(dialog, "bonusButton", BoardResultButton("BonusButton", root, "OnClickBonusButton"));
+            // Hidden until the code shows it: only when coins were earned.
+            UIButtonSound bonus = BoardResultButton("BonusButton", root, "OnClickBonusButton");
+            BoardHidden(bonus.gameObject);
+            Set(dialog, "bonusButton", bonus);
             Set(dialog, "dialogText", BoardLabel("Text", root));
             Obj("Frame", root, typeof(UISprite));
             Set(dialog, "thanksLabel", BoardLabel("Thanks", root));

@@ -290,7 +290,7 @@ namespace Game.Tests
         /// <summary>
         /// The game's link goes silent: it finds out, connects again and replays what the other
         /// player did meanwhile, and the match goes on; twice, with one request each time. Then the
-        /// other player leaves for good: "Opponent left", and the win.
+        /// other player leaves for good: "Opponent left", and the win, no coins earned and so no bonus.
         /// </summary>
         [Fact]
         public void ADroppedLinkComesBackAndTheMatchGoesOn()
@@ -302,6 +302,7 @@ namespace Game.Tests
             Until(() => _bot.Has("message", "reconnectStatus"), 40f);
             Assert.True(Received("\"method\":\"reconnect\",\"status\":200"));
             Assert.True(Received("\"history\":[{\"plugin\":\"Game\",\"method\":\"stroke\",\"position\":{\"r1\":2,\"c1\":2,\"r2\":3,\"c2\":2}"));
+            Until(() => Count("\"reconnectStatus\",\"responce\"") == 1);
             _play.Run(3f);
             Assert.NotNull(UnitAt(2, 3));
             Assert.Null(Find<Game.UI.Dialog>());
@@ -317,6 +318,7 @@ namespace Game.Tests
             _bot.Dispose();
             Until(() => _play.Shows("Opponent   Left"), 15f);
             Assert.Equal(1, UserStorageComponent.GetInstance().GetProductCount("win_cnt"));
+            Assert.Null(GameObject.Find("BonusButton"));
         }
 
         private T Find<T>() where T : UnityEngine.Object => _play.Find<T>();

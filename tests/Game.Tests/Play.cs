@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Host;
 using StandIn;
 using UnityEngine;
@@ -26,7 +27,8 @@ namespace Game.Tests
             RestoreStatics();
             Engine.PlayerPrefsPath = null;
             Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-            Engine.Log = line => Log.Add(line);
+            // Sockets' callbacks log from their own threads.
+            Engine.Log = line => { lock (Log) Log.Add(line); };
             Engine.Seed = 1;
             foreach (var pref in prefs)
             {
@@ -76,12 +78,26 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>Runs frames for that many seconds of game time; a frame waits while a WWW request is pending.</summary>
+        /// <summary>
+        /// The test runs on a thread of the pool, which has as many threads as cores: with one or two,
+        /// a socket's callback (connect, receive) waited half a second or more for a new thread while
+        /// the frames ran on, and the game's timeouts ran out before its answer came.
+        /// </summary>
+        static Play()
+        {
+            ThreadPool.GetMinThreads(out int workers, out int ports);
+            ThreadPool.SetMinThreads(Math.Max(workers, 8), Math.Max(ports, 8));
+        }
+
+        /// <summary>
+        /// Runs frames for that many seconds of game time; a frame waits while a WWW request is pending
+        /// or a callback (of a socket, say) is queued on the thread pool and not yet started.
+        /// </summary>
         public void Run(float seconds)
         {
             for (float t = 0; t < seconds; t += Program.FrameTime)
             {
-                System.Threading.SpinWait.SpinUntil(() => Engine.PendingRequests == 0, 10000);
+                SpinWait.SpinUntil(() => Engine.PendingRequests == 0 && ThreadPool.PendingWorkItemCount == 0, 10000);
                 Engine.Step(Program.FrameTime);
             }
         }
