@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
@@ -319,6 +320,40 @@ namespace Game.Tests
             Until(() => _play.Shows("Opponent   Left"), 15f);
             Assert.Equal(1, UserStorageComponent.GetInstance().GetProductCount("win_cnt"));
             Assert.Null(GameObject.Find("BonusButton"));
+        }
+
+        /// <summary>
+        /// The packet handling under the match, with the test as the game server: the packets of one
+        /// read are each handled, a method with no handler is passed over, a re-deal gives the units
+        /// standing there their new classes, and a status of 400 or more or an error key ends in the error dialog.
+        /// </summary>
+        [Fact]
+        public void PacketsOfOneReadAreEachHandledAndAServerErrorEndsInTheDialog()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+            _play.Do("call OnClickArenaButton");
+            Until(listener.Pending);
+            using Socket server = listener.AcceptSocket();
+            listener.Stop();
+            void Send(params string[] packets) => server.Send(Encoding.UTF8.GetBytes(string.Join("^", packets) + "^"));
+            string Arrange(int a, int b) => "{\"plugin\":\"Game\",\"method\":\"arrange\",\"units\":[{\"r\":6,\"c\":1,\"unit\":" + a + "},{\"r\":6,\"c\":2,\"unit\":" + b + "}]}";
+            Send("{\"plugin\":\"User\",\"method\":\"signin\",\"status\":200,\"sid\":\"S1\"}", "{\"plugin\":\"Game\",\"method\":\"unknown\"}",
+                "{\"plugin\":\"Game\",\"method\":\"join\",\"player\":1,\"race\":\"1\"}", Arrange(1, 2));
+            Until(() => UnitAt(2, 6) != null);
+            Assert.Contains(_play.Log.ToArray(), l => l.StartsWith("Network::OnReceive") && l.Contains("unknown") && l.Contains("arrange"));
+            Assert.Contains(_play.Log.ToArray(), l => l.StartsWith("Network::Send") && l.Contains("\"fight\""));
+            Unit first = UnitAt(1, 6);
+            Send(Arrange(3, 1));
+            Until(() => UnitAt(1, 6).unitClass == Unit.UNIT_CLASS_PAPER);
+            Assert.Same(first, UnitAt(1, 6));
+            Assert.Equal(Unit.UNIT_CLASS_SCISSORS, UnitAt(2, 6).unitClass);
+
+            Send("{\"plugin\":\"Game\",\"method\":\"stroke\",\"status\":500,\"message\":\"Server failure\"}");
+            Until(() => _play.Shows("Server failure."));
+            Send("{\"error\":\"Bad packet\",\"code\":7}");
+            Until(() => _play.Shows("Bad packet."));
         }
 
         private T Find<T>() where T : UnityEngine.Object => _play.Find<T>();
