@@ -43,37 +43,18 @@ namespace Host
                 }
             }
 
-            GameObject stars = Obj("StarGrid", root, typeof(AudioSource), typeof(StarGrid));
-            List<GameObject> slots = new List<GameObject>();
-            for (int i = 0; i < StarGrid.MAX_STARS_COUNT; i++)
-            {
-                slots.Add(Obj("StarSlot" + (i + 1), stars, typeof(UISprite)));
-            }
-            stars.GetComponent<StarGrid>().starPositions = slots;
-            Set(controller, "_starGrid", stars.GetComponent<StarGrid>());
+            Set(controller, "_starGrid", PlayboardStars(root));
 
             GameObject magic = Obj("MagicPanel", root);
             OnlineMagicPanel("IronMagicPanel", magic, root, "TestButton_Fireball", "FireBallCount", MagicEffect.Fireball, "OnClickFireballButton");
             OnlineMagicPanel("PapirusMagicPanel", magic, root, "TestButton_Lightning", "LightningCount", MagicEffect.Lightning, "OnClickLightningButton");
             controller.magicPanel = magic;
 
-            GameObject before = Obj("BeforePlayButtons", root);
-            PlayboardCallButton("Shuffle", before, controller, "ShuffleButton", 1);
-            PlayboardCallButton("Ready", before, controller, "ReadyButton", 1);
-            Set(controller, "_beforeStartButtonPanel", before);
+            Set(controller, "_beforeStartButtonPanel", PlayboardBeforeButtons(root, controller));
             controller.passButton = BoardHidden(PlayboardCallButton("Pass", root, controller, "PassButton", 1));
             PlayboardCallButton("Surrender", root, controller, "SurrenderButton", 1);
-
-            GameObject notify = BoardHidden(Obj("PressReadyNotify", root, typeof(NotifyWindow)));
-            BoardLabel("Text", notify, "Press READY first");
-            Set(controller, "_pressReadyNotify", notify.GetComponent<NotifyWindow>());
-
-            GameObject tie = BoardHidden(Obj("TieDialog", root, typeof(DialogWindow)));
-            Set(tie.GetComponent<DialogWindow>(), "dialogText", BoardLabel("Text", tie, "Tie! Choose your weapon"));
-            PlayboardCallButton("Scissors", tie, controller, "TieButton", Unit.UNIT_CLASS_SCISSORS);
-            PlayboardCallButton("Stone", tie, controller, "TieButton", Unit.UNIT_CLASS_STONE);
-            PlayboardCallButton("Paper", tie, controller, "TieButton", Unit.UNIT_CLASS_PAPER);
-            controller.tiePanel = tie.GetComponent<DialogWindow>();
+            Set(controller, "_pressReadyNotify", PlayboardNotify(root));
+            controller.tiePanel = PlayboardTie(root, controller);
 
             GameObject error = BoardHidden(Obj("ErrorDialog", root, typeof(DialogWindow)));
             Set(error.GetComponent<DialogWindow>(), "dialogText", BoardLabel("Text", error));
@@ -84,27 +65,12 @@ namespace Host
             Set(controller, "loadingPanelLabel", BoardLabel("Label", loading, "Searching for an opponent..."));
             controller.loadingPanel = loading;
 
-            GameObject timer = Obj("Timer", root, typeof(UISpriteAnimation), typeof(TimerTween));
-            TimerTween tween = timer.GetComponent<TimerTween>();
-            tween.openedPositionObject = Obj("TimerOpened", root).transform;
-            tween.closedPositionObject = Obj("TimerClosed", root).transform;
-            controller.timerSprite = timer.GetComponent<UISpriteAnimation>();
+            controller.timerSprite = PlayboardTimer(root);
 
             controller.spriteSoundButton = BoardSprite("Foreground", PlayboardCallButton("SoundButton", root, controller, "SoundButton", 1, false));
             controller.spriteMusicButton = BoardSprite("Foreground", PlayboardCallButton("MusicButton", root, controller, "MusicButton", 1, false));
 
-            GameObject pause = Obj("PausePanel", root, typeof(DraggeblePauseController));
-            GameObject moving = Obj("MovingPanel", pause, typeof(MovingPanelController));
-            DraggeblePauseController draggable = pause.GetComponent<DraggeblePauseController>();
-            Set(draggable, "_movingPanel", moving);
-            Set(draggable, "_backGround", Obj("PauseBackground", pause, typeof(UISprite)));
-            Set(draggable, "panelSprite", Obj("PanelSprite", moving, typeof(UISlicedSprite)).GetComponent<UISlicedSprite>());
-            Set(draggable, "panelSpriteName", "pause_panel_");
-            Set(draggable, "_speedMoving", 0.05f);
-            Set(moving.GetComponent<MovingPanelController>(), "_draggeblePauseController", draggable);
-            PlayboardCallButton("Continue", moving, controller, "ContinueButton", 1);
-            PlayboardCallButton("QuitYes", moving, controller, "QuitYesButton", 1);
-            Set(controller, "pauseMovingPanel", moving.GetComponent<MovingPanelController>());
+            Set(controller, "pauseMovingPanel", PlayboardPause(root, controller));
 
             Set(controller, "backgroundImage", Obj("Background", root, typeof(UITexture)).GetComponent<UITexture>());
             GameObject scores = Obj("ScoresIndicator", root, typeof(ScoresIndicator));

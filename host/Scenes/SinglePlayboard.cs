@@ -29,45 +29,19 @@ namespace Host
             Set(controller, "grid", PlayboardBoard(root, camera, ObjectFitSizeToCamera.ScaleMode.modeSinglePlayer, Grid.modeScaleUnit.scaleUnitSinglePlayer, out scaler));
             Set(controller, "_scaler", scaler);
 
-            GameObject stars = Obj("StarGrid", root, typeof(AudioSource), typeof(StarGrid));
-            stars.transform.localPosition = new Vector3(0.8f, 0.85f, 0f);
-            List<GameObject> slots = new List<GameObject>();
-            for (int i = 0; i < StarGrid.MAX_STARS_COUNT; i++)
-            {
-                GameObject slot = Obj("StarSlot" + (i + 1), stars, typeof(UISprite));
-                slot.transform.localPosition = new Vector3(0.1f * i, 0f, 0f);
-                slots.Add(slot);
-            }
-            stars.GetComponent<StarGrid>().starPositions = slots;
-            Set(controller, "starGrid", stars.GetComponent<StarGrid>());
+            Set(controller, "starGrid", PlayboardStars(root));
 
             Set(controller, "ironMagicPanel", PlayboardMagicPanel("IronMagicPanel", root, controller, "TestButton_Fireball", "FireBallCount", MagicEffect.Fireball, "OnClickFireballButton"));
             Set(controller, "papirusMagicPanel", PlayboardMagicPanel("PapirusMagicPanel", root, controller, "TestButton_Lightning", "LightningCount", MagicEffect.Lightning, "OnClickLightningButton"));
 
-            GameObject before = Obj("BeforePlayButtons", root);
-            PlayboardCallButton("Shuffle", before, controller, "ShuffleButton", 1);
-            PlayboardCallButton("Ready", before, controller, "ReadyButton", 1);
-            Set(controller, "beforePlayButtonPanel", before);
+            Set(controller, "beforePlayButtonPanel", PlayboardBeforeButtons(root, controller));
             Set(controller, "_passButton", BoardHidden(PlayboardCallButton("Pass", root, controller, "PassButton", 1)));
             PlayboardCallButton("Surrender", root, controller, "SurrenderButton", 1);
-
-            GameObject notify = BoardHidden(Obj("PressReadyNotify", root, typeof(NotifyWindow)));
-            BoardLabel("Text", notify, "Press READY first");
-            Set(controller, "_pressReadyNotify", notify.GetComponent<NotifyWindow>());
-
-            GameObject tie = BoardHidden(Obj("TieDialog", root, typeof(DialogWindow)));
-            Set(tie.GetComponent<DialogWindow>(), "dialogText", BoardLabel("Text", tie, "Tie! Choose your weapon"));
-            PlayboardCallButton("Scissors", tie, controller, "TieButton", Unit.UNIT_CLASS_SCISSORS);
-            PlayboardCallButton("Stone", tie, controller, "TieButton", Unit.UNIT_CLASS_STONE);
-            PlayboardCallButton("Paper", tie, controller, "TieButton", Unit.UNIT_CLASS_PAPER);
-            Set(controller, "tieDialog", tie.GetComponent<DialogWindow>());
-            Set(controller, "tiePanel", tie.AddComponent<UIPanel>());
-
-            GameObject timer = Obj("Timer", root, typeof(UISpriteAnimation), typeof(TimerTween));
-            TimerTween tween = timer.GetComponent<TimerTween>();
-            tween.openedPositionObject = Obj("TimerOpened", root).transform;
-            tween.closedPositionObject = Obj("TimerClosed", root).transform;
-            Set(controller, "timerSprite", timer.GetComponent<UISpriteAnimation>());
+            Set(controller, "_pressReadyNotify", PlayboardNotify(root));
+            DialogWindow tie = PlayboardTie(root, controller);
+            Set(controller, "tieDialog", tie);
+            Set(controller, "tiePanel", tie.gameObject.AddComponent<UIPanel>());
+            Set(controller, "timerSprite", PlayboardTimer(root));
 
             GameObject sound = PlayboardCallButton("SoundButton", root, controller, "SoundButton", 1, false);
             Set(controller, "_soundButtonForeground", BoardSprite("Foreground", sound));
@@ -76,19 +50,7 @@ namespace Host
             Set(controller, "_musicButtonForeground", BoardSprite("Foreground", music));
             Set(controller, "_musicLabel", BoardLabel("MusicLabel", music));
 
-            // The pause panel: a tap on its handle or Escape pulls it down and stops the time; Continue sends it up again.
-            GameObject pause = Obj("PausePanel", root, typeof(DraggeblePauseController));
-            GameObject moving = Obj("MovingPanel", pause, typeof(MovingPanelController));
-            moving.transform.localPosition = new Vector3(0f, 1f, 0f);
-            DraggeblePauseController draggable = pause.GetComponent<DraggeblePauseController>();
-            Set(draggable, "_movingPanel", moving);
-            Set(draggable, "_backGround", Obj("PauseBackground", pause, typeof(UISprite)));
-            Set(draggable, "panelSprite", Obj("PanelSprite", moving, typeof(UISlicedSprite)).GetComponent<UISlicedSprite>());
-            Set(draggable, "panelSpriteName", "pause_panel_");
-            Set(draggable, "_speedMoving", 0.05f);
-            Set(moving.GetComponent<MovingPanelController>(), "_draggeblePauseController", draggable);
-            PlayboardCallButton("PauseContinue", moving, controller, "ContinueButton", 1, false);
-            PlayboardCallButton("PauseQuit", moving, controller, "QuitYesButton", 1, false);
+            PlayboardPause(root, controller);
 
             Set(controller, "backgroundImage", Obj("Background", root, typeof(UITexture)).GetComponent<UITexture>());
             GameObject scores = Obj("ScoresIndicator", root, typeof(ScoresIndicator));
@@ -164,6 +126,81 @@ namespace Host
         }
 
         /// <summary>A scene button: a tap calls the controller's "OnClick" + BUTTONNAME with VALUE; its label (NAME + "Label") shows its name.</summary>
+        /// <summary>The star grid under ROOT with its slots.</summary>
+        public static StarGrid PlayboardStars(GameObject root)
+        {
+            GameObject stars = Obj("StarGrid", root, typeof(AudioSource), typeof(StarGrid));
+            stars.transform.localPosition = new Vector3(0.8f, 0.85f, 0f);
+            List<GameObject> slots = new List<GameObject>();
+            for (int i = 0; i < StarGrid.MAX_STARS_COUNT; i++)
+            {
+                GameObject slot = Obj("StarSlot" + (i + 1), stars, typeof(UISprite));
+                slot.transform.localPosition = new Vector3(0.1f * i, 0f, 0f);
+                slots.Add(slot);
+            }
+            stars.GetComponent<StarGrid>().starPositions = slots;
+            return stars.GetComponent<StarGrid>();
+        }
+
+        /// <summary>The Shuffle and Ready buttons shown before the round.</summary>
+        public static GameObject PlayboardBeforeButtons(GameObject root, MonoBehaviour controller)
+        {
+            GameObject before = Obj("BeforePlayButtons", root);
+            PlayboardCallButton("Shuffle", before, controller, "ShuffleButton", 1);
+            PlayboardCallButton("Ready", before, controller, "ReadyButton", 1);
+            return before;
+        }
+
+        /// <summary>The hidden "press READY first" hint.</summary>
+        public static NotifyWindow PlayboardNotify(GameObject root)
+        {
+            GameObject notify = BoardHidden(Obj("PressReadyNotify", root, typeof(NotifyWindow)));
+            BoardLabel("Text", notify, "Press READY first");
+            return notify.GetComponent<NotifyWindow>();
+        }
+
+        /// <summary>The hidden tie dialog with its three weapons.</summary>
+        public static DialogWindow PlayboardTie(GameObject root, MonoBehaviour controller)
+        {
+            GameObject tie = BoardHidden(Obj("TieDialog", root, typeof(DialogWindow)));
+            Set(tie.GetComponent<DialogWindow>(), "dialogText", BoardLabel("Text", tie, "Tie! Choose your weapon"));
+            PlayboardCallButton("Scissors", tie, controller, "TieButton", Unit.UNIT_CLASS_SCISSORS);
+            PlayboardCallButton("Stone", tie, controller, "TieButton", Unit.UNIT_CLASS_STONE);
+            PlayboardCallButton("Paper", tie, controller, "TieButton", Unit.UNIT_CLASS_PAPER);
+            return tie.GetComponent<DialogWindow>();
+        }
+
+        /// <summary>The turn timer sliding between its opened and closed places.</summary>
+        public static UISpriteAnimation PlayboardTimer(GameObject root)
+        {
+            GameObject timer = Obj("Timer", root, typeof(UISpriteAnimation), typeof(TimerTween));
+            TimerTween tween = timer.GetComponent<TimerTween>();
+            tween.openedPositionObject = Obj("TimerOpened", root).transform;
+            tween.closedPositionObject = Obj("TimerClosed", root).transform;
+            return timer.GetComponent<UISpriteAnimation>();
+        }
+
+        /// <summary>
+        /// The pause panel: a tap on its handle or Escape pulls it down and stops the time; Continue
+        /// sends it up again. Returns its moving part.
+        /// </summary>
+        public static MovingPanelController PlayboardPause(GameObject root, MonoBehaviour controller)
+        {
+            GameObject pause = Obj("PausePanel", root, typeof(DraggeblePauseController));
+            GameObject moving = Obj("MovingPanel", pause, typeof(MovingPanelController));
+            moving.transform.localPosition = new Vector3(0f, 1f, 0f);
+            DraggeblePauseController draggable = pause.GetComponent<DraggeblePauseController>();
+            Set(draggable, "_movingPanel", moving);
+            Set(draggable, "_backGround", Obj("PauseBackground", pause, typeof(UISprite)));
+            Set(draggable, "panelSprite", Obj("PanelSprite", moving, typeof(UISlicedSprite)).GetComponent<UISlicedSprite>());
+            Set(draggable, "panelSpriteName", "pause_panel_");
+            Set(draggable, "_speedMoving", 0.05f);
+            Set(moving.GetComponent<MovingPanelController>(), "_draggeblePauseController", draggable);
+            PlayboardCallButton("PauseContinue", moving, controller, "ContinueButton", 1, false);
+            PlayboardCallButton("PauseQuit", moving, controller, "QuitYesButton", 1, false);
+            return moving.GetComponent<MovingPanelController>();
+        }
+
         private static GameObject PlayboardCallButton(string name, GameObject parent, MonoBehaviour controller, string buttonName, int value, bool labelled = true)
         {
             GameObject o = Obj(name, parent, typeof(Button));
