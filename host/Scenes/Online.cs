@@ -143,17 +143,7 @@ namespace Host
                 ("TestButton_Teleport", "TeleportCount", MagicEffect.Teleport, "OnClickTeleportAllyUnitButton")
             })
             {
-                GameObject o = Obj(button, panel, typeof(MagicIcon), typeof(UIButtonMessage));
-                PlayboardButton(o, controller, handler);
-                BoardLabel(count, o);
-                BoardHidden(Obj("LoadingAnimation", o, typeof(UISprite)));
-                MagicIcon icon = o.GetComponent<MagicIcon>();
-                Set(icon, "_magicEffect", effect);
-                Set(icon, "_activeName", effect + "_active");
-                Set(icon, "_inactiveName", effect + "_inactive");
-                Set(icon, "_iconSprite", BoardSprite("Icon", o));
-                Set(icon, "_iconHighlightSprite", BoardHidden(Obj("Highlight", o, typeof(UISprite))).GetComponent<UISprite>());
-                icons.Add(icon);
+                icons.Add(PlayboardSpellButton(panel, controller, button, count, effect, handler));
             }
             Set(panel.GetComponent<MagicPanel>(), "_icons", icons);
         }

@@ -101,19 +101,19 @@ namespace Host
             GameObject panel = BoardHidden(Obj(name, parent, typeof(MagicPanel)));
             List<MagicIcon> icons = new List<MagicIcon>
             {
-                PlayboardSpellButton(panel, controller, killButton, killCount, killEffect, killHandler),
-                PlayboardSpellButton(panel, controller, "TestButton_Freeze", "FreezeCount", MagicEffect.Freeze, "OnClickFreezeButton"),
-                PlayboardSpellButton(panel, controller, "TestButton_Teleport", "TeleportCount", MagicEffect.Teleport, "OnClickTeleportAllyUnitButton")
+                PlayboardSpellButton(panel, controller.gameObject, killButton, killCount, killEffect, killHandler),
+                PlayboardSpellButton(panel, controller.gameObject, "TestButton_Freeze", "FreezeCount", MagicEffect.Freeze, "OnClickFreezeButton"),
+                PlayboardSpellButton(panel, controller.gameObject, "TestButton_Teleport", "TeleportCount", MagicEffect.Teleport, "OnClickTeleportAllyUnitButton")
             };
             Set(panel.GetComponent<MagicPanel>(), "_icons", icons);
             PlayboardCallButton("CancelMagic", panel, controller, "CancelMagicButton", 1);
             return panel.GetComponent<MagicPanel>();
         }
 
-        private static MagicIcon PlayboardSpellButton(GameObject panel, SinglePlayerController controller, string name, string count, MagicEffect effect, string handler)
+        public static MagicIcon PlayboardSpellButton(GameObject panel, GameObject controller, string name, string count, MagicEffect effect, string handler)
         {
             GameObject button = Obj(name, panel, typeof(MagicIcon), typeof(UIButtonMessage));
-            PlayboardButton(button, controller.gameObject, handler);
+            PlayboardButton(button, controller, handler);
             BoardLabel(count, button);
             BoardHidden(Obj("LoadingAnimation", button, typeof(UISprite)));
             MagicIcon icon = button.GetComponent<MagicIcon>();
