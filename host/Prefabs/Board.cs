@@ -237,15 +237,15 @@ namespace Host
         }
 
         /// <summary>
-        /// A page of the chapter map (both maps' pages, referenced by the chapter scene): 36 level
-        /// points LevelPoint1..LevelPoint36 in order, each a "LevelPointButton" button with its number,
+        /// A page of the chapter map (both maps' pages, referenced by the chapter scene): 35 level
+        /// points LevelPoint1..LevelPoint35 in order, each a "LevelPointButton" button with its number,
         /// its locked and unlocked looks and three stars.
         /// </summary>
         [Prefab("Prefabs/IronButtonsChunk", "Prefabs/PapirusButtonsChunk")]
         private static GameObject BoardButtonsChunk()
         {
             GameObject root = Obj("ButtonsChunk", null, typeof(ChapterButtonsChunk));
-            for (int i = 1; i <= 36; i++)
+            for (int i = 1; i <= 35; i++)
             {
                 GameObject point = Obj("LevelPoint" + i, root, typeof(LevelPointButton));
                 LevelPointButton button = point.GetComponent<LevelPointButton>();

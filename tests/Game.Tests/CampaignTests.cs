@@ -95,7 +95,7 @@ namespace Game.Tests
             Assert.Equal("ChapterMobile", Application.loadedLevelName);
             Assert.Contains("Is played for first time", play.Log);
             Assert.NotNull(GameObject.Find("ComicsWrapperChapter_0"));
-            Assert.Equal(new[] { "Number: 1", "Number: 2", "Number: 3", "Number: 4", "Number: 5", "Number: 6" }, play.Texts.Where(t => t.StartsWith("Number")));
+            Assert.Equal(Enumerable.Range(1, 35).Select(n => "Number: " + n), play.Texts.Where(t => t.StartsWith("Number")));
             play.Do("press LevelPoint2");
             play.Run(1f);
             Assert.Equal("ChapterMobile", Application.loadedLevelName);
@@ -142,11 +142,19 @@ namespace Game.Tests
             Assert.Equal("ChapterMobile", Application.loadedLevelName);
             Assert.Null(GameObject.Find("ComicsWrapperChapter_0"));
             List<LevelPointButton> points = Object.FindObjectsOfType<LevelPointButton>().OrderBy(p => p.buttonValue).ToList();
-            Assert.Equal(new[] { true, true, false, false, false, false }, points.Select(p => p.transform.Find("Unlocked").gameObject.activeSelf));
+            Assert.Equal(new[] { true, true }.Concat(Enumerable.Repeat(false, 33)), points.Select(p => p.transform.Find("Unlocked").gameObject.activeSelf));
             Assert.Equal(stars, points[0].GetComponentsInChildren<UISprite>().Count(s => s.spriteName == "star_active"));
             play.Do("press ReturnButton");
             play.Run(1f);
             Assert.Equal("MainMobile", Application.loadedLevelName);
+
+            // After the chapter's last win the map still shows its 35 points, all open.
+            PlayerPrefs.SetInt("currentProgressInChapter_0", 35);
+            play.Do("call OnClickSingleButton");
+            play.Run(2f);
+            Assert.Equal(35, Object.FindObjectsOfType<LevelPointButton>().Count(p => p.transform.Find("Unlocked").gameObject.activeSelf));
+            Assert.Contains("Player finished chapter just now", play.Log);
+            Assert.True(NoErrors(play));
         }
 
         [Theory]
@@ -351,6 +359,18 @@ namespace Game.Tests
             {
                 play.Run(0.5f);
             }
+            // After a Pass one move is one turn: the AI answers it within its thinking time.
+            var attack = Units(play, true).Where(c => c.unit.IsWarrior())
+                .SelectMany(c => Board(play).FindCloseCells(c).Where(t => t.HasUnit() && !t.unit.IsAllied() && t.unit.IsWarrior()).Select(t => (from: c, to: t))).First();
+            Put(play, attack.from, attack.to.unit.GetWinWeapon(attack.to.unit.unitClass));
+            Move(play, attack.from, attack.to);
+            play.Run(2f);
+            Assert.False(controller.IsPlayerTurn());
+            for (int step = 0; step < 40 && !controller.IsPlayerTurn(); step++)
+            {
+                play.Run(0.1f);
+            }
+            Assert.True(controller.IsPlayerTurn());
             play.Run(28f);
             Assert.True(controller.IsPlayerTurn());
             play.Run(1.5f);

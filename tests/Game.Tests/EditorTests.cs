@@ -142,8 +142,8 @@ namespace Game.Tests
             play.Do("drag FreezeTower(Clone) Panel");
             play.Do("press SaveNew");
             play.Run(0.5f);
-            Assert.True(play.Shows("CurrentLevel: 6") && play.Shows("Level: 6"));
-            Assert.Equal(false, ((Dictionary<string, object>)Saved("6")["tower"])["isEnabled"]);
+            Assert.True(play.Shows("CurrentLevel: 36") && play.Shows("Level: 36"));
+            Assert.Equal(false, ((Dictionary<string, object>)Saved("36")["tower"])["isEnabled"]);
             Assert.True(((Dictionary<string, object>)Saved("5")["tower"])["isEnabled"] is true);
 
             play.Do("choose RacePopup Egiptian");

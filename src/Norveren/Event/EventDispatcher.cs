@@ -5,8 +5,8 @@ namespace Norveren.Event
 {
     /// <summary>
     /// A table from event type to its listeners. A listener may add or remove listeners while an
-    /// event is dispatched: the dispatch runs over the list as it was when it began. The same
-    /// callback added twice is called twice; removing one that is not there does nothing.
+    /// event is dispatched: the dispatch runs over the list as it was when it began. A callback already
+    /// added for a type is not added again; removing one that is not there does nothing.
     /// </summary>
     public class EventDispatcher : IEventDispatcher
     {
@@ -20,7 +20,10 @@ namespace Norveren.Event
                 callbacks = new List<EventCallback>();
                 _listeners[type] = callbacks;
             }
-            callbacks.Add(callback);
+            if (!callbacks.Contains(callback))
+            {
+                callbacks.Add(callback);
+            }
         }
 
         public void RemoveListener(string type, EventCallback callback)
