@@ -56,6 +56,11 @@ namespace Host
                 _print("press: ignored, the UI camera is off");
                 return;
             }
+            if (Untappable(target))
+            {
+                _print("press: not delivered, " + name + " has its collider off or is not shown");
+                return;
+            }
             target.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
             target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
             target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
@@ -83,6 +88,11 @@ namespace Host
             if (UiCameraOff())
             {
                 _print("drag: ignored, the UI camera is off");
+                return;
+            }
+            if (Untappable(source))
+            {
+                _print("drag: not delivered, " + words[0] + " has its collider off or is not shown");
                 return;
             }
             GameObject pressed = source;
@@ -163,6 +173,13 @@ namespace Host
         {
             return Engine.SceneObjects.Any(o => o.activeInHierarchy && o.GetComponent<UICamera>() != null)
                 && !Engine.SceneObjects.Any(o => o.activeInHierarchy && o.GetComponent<UICamera>() != null && o.GetComponent<UICamera>().enabled);
+        }
+
+        /// <summary>An object whose own collider is off, or that `look` would not show: no tap reaches it.</summary>
+        private static bool Untappable(GameObject o)
+        {
+            Collider collider = o.GetComponent<Collider>();
+            return collider != null && !collider.enabled || Collapsed(o.transform);
         }
 
         /// <summary>Sends METHOD (with an int or string value) to the scene controller, or to the active object NAME.</summary>

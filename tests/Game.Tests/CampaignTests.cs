@@ -196,6 +196,9 @@ namespace Game.Tests
                     play.Do("press Paper");
                     play.Run(3f);
                     Assert.False(play.Shows("Tie! Choose your weapon"));
+                    // The shrunk dialog takes no second tap.
+                    play.Do("press Stone");
+                    Assert.Contains("press: not delivered, Stone has its collider off or is not shown", play.Log);
                     Assert.Equal(7, Units(play, true).Count);
                     Assert.Equal(8, Units(play, false).Count);
                     break;
