@@ -118,7 +118,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void OnlineTheInventoryFollowsTheCloudStorageAndTheCloudsTableGivesTheGiftStoredInTheCloud()
+        public void OnlineTheInventoryFollowsTheCloudStorageAndTheCloudsSevenDayTableGivesTheGiftStoredInTheCloud()
         {
             Cloud server = new Cloud();
             Dictionary<string, string> hostMap = Engine.HostMap;
@@ -127,7 +127,7 @@ namespace Game.Tests
             try
             {
                 string id = server.AddUser(Engine.DeviceId, "0", ("money", 500), ("magic_fireball", 7), ("magic_flash", 1), ("magic_freeze", 0), ("magic_teleport", 2));
-                Play play = Menu();
+                Play play = Menu(("daily_task_completed", "4:" + (Today - 1)));
                 play.Do("call OnClickInventoryButton");
                 Assert.Equal(new[] { "Name: fireball", "Count: x7", "Name: lightning", "Count: x1", "Name: freeze", "Count: x0", "Name: teleport", "Count: x2" }, Starting(play, "Name", "Count"));
                 Assert.Contains("\"money\":100", PlayerPrefs.GetString("listGiftsData"));
@@ -138,17 +138,17 @@ namespace Game.Tests
                 }
                 Engine.LoadScene("MainMobile");
                 play.Run(3f);
-                Assert.Equal(new[] { "DayGift: x100", "DayGift: x1", "DayGift: x200", "DayGift: Each magic x1" }, Starting(play, "DayGift"));
-                Assert.Equal(new[] { "GiftName: coins", "GiftCount: 100" }, Starting(play, "Gift"));
+                Assert.Equal(new[] { "DayGift: x100", "DayGift: x1", "DayGift: x200", "DayGift: Each magic x1", "DayGift: x400", "DayGift: x1", "DayGift: x500" }, Starting(play, "DayGift"));
+                Assert.Equal(new[] { "GiftName: coins", "GiftCount: 400" }, Starting(play, "Gift"));
                 Assert.Empty(Starting(play, "Name", "Count"));
-                Assert.Equal(600, server.Count(id, "money"));
+                Assert.Equal(900, server.Count(id, "money"));
                 Assert.False(PlayerPrefs.HasKey("reward_player"));
 
                 Engine.LoadScene("MainMobile");
                 play.Run(3f);
                 Assert.False(play.Shows("GiftName"));
-                Assert.True(play.Shows("Coins: Coins: [FFA500]600"));
-                Assert.Equal(600, server.Count(id, "money"));
+                Assert.True(play.Shows("Coins: Coins: [FFA500]900"));
+                Assert.Equal(900, server.Count(id, "money"));
             }
             finally
             {
