@@ -51,14 +51,8 @@ namespace Host
                 _print("press: no active object " + name);
                 return;
             }
-            if (UiCameraOff())
+            if (Refused("press", name, target))
             {
-                _print("press: ignored, the UI camera is off");
-                return;
-            }
-            if (Untappable(target))
-            {
-                _print("press: not delivered, " + name + " has its collider off or is not shown");
                 return;
             }
             target.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
@@ -85,14 +79,8 @@ namespace Host
                 _print("drag: needs an active object and an active target or a screen point: " + text);
                 return;
             }
-            if (UiCameraOff())
+            if (Refused("drag", words[0], source))
             {
-                _print("drag: ignored, the UI camera is off");
-                return;
-            }
-            if (Untappable(source))
-            {
-                _print("drag: not delivered, " + words[0] + " has its collider off or is not shown");
                 return;
             }
             GameObject pressed = source;
@@ -175,11 +163,21 @@ namespace Host
                 && !Engine.SceneObjects.Any(o => o.activeInHierarchy && o.GetComponent<UICamera>() != null && o.GetComponent<UICamera>().enabled);
         }
 
-        /// <summary>An object whose own collider is off, or that `look` would not show: no tap reaches it.</summary>
-        private static bool Untappable(GameObject o)
+        /// <summary>
+        /// No tap reaches O while the UI camera is off, nor when O's own collider is off or `look` would
+        /// not show it; COMMAND then says so in one line.
+        /// </summary>
+        private bool Refused(string command, string name, GameObject o)
         {
             Collider collider = o.GetComponent<Collider>();
-            return collider != null && !collider.enabled || Collapsed(o.transform);
+            string reason = UiCameraOff() ? "ignored, the UI camera is off"
+                : collider != null && !collider.enabled || Collapsed(o.transform) ? "not delivered, " + name + " has its collider off or is not shown"
+                : null;
+            if (reason != null)
+            {
+                _print(command + ": " + reason);
+            }
+            return reason != null;
         }
 
         /// <summary>Sends METHOD (with an int or string value) to the scene controller, or to the active object NAME.</summary>
