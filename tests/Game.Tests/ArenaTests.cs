@@ -116,7 +116,8 @@ namespace Game.Tests
             Until(() => Received("\"method\":\"fight\""));
             _bot = new Player(_server.Port);
             _bot.Send("fight", new { race = "1" });
-            Until(() => Received("\"method\":\"arrange\"") && _bot.Has("arrange"));
+            // The game handles the packet on the socket's thread: its last army, the opponent's, stands when it is done.
+            Until(() => Received("\"method\":\"arrange\"") && _bot.Has("arrange") && UnitAt(1, 1) != null);
         }
 
         /// <summary>The game's move by two taps, answered by the server.</summary>
