@@ -8,7 +8,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
 using System.Threading;
-using CloudServer;
 using StandIn;
 using UnityEngine;
 using Xunit;
@@ -18,8 +17,7 @@ namespace Game.Tests
     public class ArenaTests : IDisposable
     {
         private readonly GameServer.Server _server = new GameServer.Server(0, 0, 10);
-        private readonly Cloud _cloud = new Cloud();
-        private readonly Dictionary<string, string> _hostMap = Engine.HostMap;
+        private readonly CloudTests.CloudRun _cloud = new CloudTests.CloudRun();
         private readonly Play _play;
         private Player _bot;
 
@@ -78,8 +76,6 @@ namespace Game.Tests
 
         public ArenaTests()
         {
-            _cloud.Start();
-            Engine.HostMap = Cloud.Hosts.ToDictionary(host => host, host => _cloud.Address, StringComparer.OrdinalIgnoreCase);
             Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + _server.Port);
             _play = new Play("MainMobile", ("gameWasPlayed", "true"), ("playersRace", "0"));
             _play.Run(1f);
@@ -89,8 +85,7 @@ namespace Game.Tests
         {
             _bot?.Dispose();
             _server.Stop();
-            Engine.HostMap = _hostMap;
-            _cloud.Stop();
+            _cloud.Dispose();
         }
 
         /// <summary>Frames, with the time a socket needs between them, until DONE holds.</summary>
@@ -220,9 +215,10 @@ namespace Game.Tests
             Until(() => Received("\"method\":\"magic\",\"status\":200") && _bot.Has("magic", "fireball"));
             _play.Run(3f);
             Assert.Equal(2, UserStorageComponent.GetInstance().GetProductCount("magic_fireball"));
-            int passes = _bot.Got.Count(p => p.GetRawText() == "{\"plugin\":\"Game\",\"method\":\"timerOver\"}");
+            int Passes() => _bot.Got.Count(p => p.GetRawText() == "{\"plugin\":\"Game\",\"method\":\"timerOver\"}");
+            int passes = Passes();
             _play.Do("press Pass");
-            Until(() => _bot.Got.Count(p => p.GetRawText() == "{\"plugin\":\"Game\",\"method\":\"timerOver\"}") == passes + 1);
+            Until(() => Passes() == passes + 1);
             // The other player's fireball burns the game's unit.
             Assert.NotNull(UnitAt(7, 6));
             _bot.Send("magic", new { name = "fireball", r1 = 1, c1 = 1 });
@@ -230,7 +226,7 @@ namespace Game.Tests
             _play.Run(3f);
             Assert.Null(UnitAt(7, 6));
             BotPass();
-            Until(() => _bot.Got.Count(p => p.GetRawText() == "{\"plugin\":\"Game\",\"method\":\"timerOver\"}") == passes + 2, 40f);
+            Until(() => Passes() == passes + 2, 40f);
             BotPass();
 
             // The king falls: the win shows after its delay, with the coins, and is counted.

@@ -120,12 +120,9 @@ namespace Game.Tests
         [Fact]
         public void OnlineTheInventoryFollowsTheCloudStorageAndTheCloudsSevenDayTableGivesTheGiftStoredInTheCloud()
         {
-            Cloud server = new Cloud();
-            Dictionary<string, string> hostMap = Engine.HostMap;
-            server.Start();
-            Engine.HostMap = Cloud.Hosts.ToDictionary(host => host, host => server.Address, StringComparer.OrdinalIgnoreCase);
-            try
+            using (CloudTests.CloudRun cloud = new CloudTests.CloudRun())
             {
+                Cloud server = cloud.Server;
                 string id = server.AddUser(Engine.DeviceId, "0", ("money", 500), ("magic_fireball", 7), ("magic_flash", 1), ("magic_freeze", 0), ("magic_teleport", 2));
                 Play play = Menu(("daily_task_completed", "4:" + (Today - 1)));
                 play.Do("call OnClickInventoryButton");
@@ -149,11 +146,6 @@ namespace Game.Tests
                 Assert.False(play.Shows("GiftName"));
                 Assert.True(play.Shows("Coins: Coins: [FFA500]900"));
                 Assert.Equal(900, server.Count(id, "money"));
-            }
-            finally
-            {
-                Engine.HostMap = hostMap;
-                server.Stop();
             }
         }
 

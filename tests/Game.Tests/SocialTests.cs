@@ -20,15 +20,12 @@ namespace Game.Tests
     public class SocialTests : IDisposable
     {
         private readonly GameServer.Server _server = new GameServer.Server(0, 0, 10);
-        private readonly Cloud _cloud = new Cloud();
-        private readonly Dictionary<string, string> _hostMap = Engine.HostMap;
+        private readonly CloudTests.CloudRun _cloud = new CloudTests.CloudRun();
         private Play _play;
 
         public SocialTests()
         {
-            _cloud.Start();
-            _server.FindUser = _cloud.FindUser;
-            Engine.HostMap = Cloud.Hosts.ToDictionary(host => host, host => _cloud.Address, StringComparer.OrdinalIgnoreCase);
+            _server.FindUser = _cloud.Server.FindUser;
             Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + _server.Port);
             Environment.SetEnvironmentVariable("GAME_INVITE_SERVER", "127.0.0.1:" + _server.InvitePort);
             Account("fb-bob|Bob Stone|", "fb-ann|Ann Lee|;fb-carl|Carl Moe|");
@@ -41,8 +38,7 @@ namespace Game.Tests
             Account(null, null);
             Environment.SetEnvironmentVariable("GAME_INVITE_SERVER", null);
             _server.Stop();
-            Engine.HostMap = _hostMap;
-            _cloud.Stop();
+            _cloud.Dispose();
         }
 
         /// <summary>The account the sign-in stand-ins log in, and its friends.</summary>
@@ -100,7 +96,7 @@ namespace Game.Tests
         [Fact]
         public void TheFirstVisitAsksForAPlatformThenListsTheFriendsInTheGameAddsThemAsCloudFriendsAndALogoutAsksAgain()
         {
-            string ann = _cloud.AddUser("fb-ann", "1");
+            string ann = _cloud.Server.AddUser("fb-ann", "1");
             Start();
             OpenFriends();
             Assert.True(_play.Shows("Title: Choose your social network"));
@@ -131,8 +127,8 @@ namespace Game.Tests
         [Fact]
         public void AFriendInTheGameIsAskedToPlayTheBoardIsPlayedWhileWaitingAndAloneAMinuteTheMatchIsGivenUp()
         {
-            _cloud.AddUser("fb-ann", "1");
-            _cloud.AddUser("fb-bob", "1");
+            _cloud.Server.AddUser("fb-ann", "1");
+            _cloud.Server.AddUser("fb-bob", "1");
             Start("fb-bob");
             OpenFriends();
             Until(() => _play.Shows("Name: Ann Lee"));
@@ -160,8 +156,8 @@ namespace Game.Tests
         [Fact]
         public void AChallengeFromTheInviteServiceOrAPushShowsItsDialogInAnySceneYesJoinsTheFriendsMatchAndNoCancels()
         {
-            string ann = _cloud.AddUser("fb-ann", "1");
-            string bob = _cloud.AddUser("fb-bob", "1");
+            string ann = _cloud.Server.AddUser("fb-ann", "1");
+            string bob = _cloud.Server.AddUser("fb-bob", "1");
             Start("fb-ann");
             Profile("fb-bob", "Bob", "Stone");
             Until(() => Logged("\"id_user\":\"" + ann + "\",\"type\":\"register\""));
@@ -226,9 +222,9 @@ namespace Game.Tests
         [Fact]
         public void TheRankingPutsThePlayerAmongTheFriendsByCoinsAndByWinsWithTheirMedals()
         {
-            _cloud.AddUser("fb-bob", "1", ("money", 1200), ("win_cnt", 2), ("lose_cnt", 1));
-            string ann = _cloud.AddUser("fb-ann", "1", ("money", 1500), ("win_cnt", 1), ("lose_cnt", 3));
-            string carl = _cloud.AddUser("fb-carl", "1", ("money", 900), ("win_cnt", 4));
+            _cloud.Server.AddUser("fb-bob", "1", ("money", 1200), ("win_cnt", 2), ("lose_cnt", 1));
+            string ann = _cloud.Server.AddUser("fb-ann", "1", ("money", 1500), ("win_cnt", 1), ("lose_cnt", 3));
+            string carl = _cloud.Server.AddUser("fb-carl", "1", ("money", 900), ("win_cnt", 4));
             Start("fb-bob");
             Friends.AddBulk(UserStorageComponent.GetInstance().GetUser(), new List<int> { int.Parse(ann), int.Parse(carl) });
             _play.Run(0.5f);
@@ -252,9 +248,9 @@ namespace Game.Tests
         [Fact]
         public void TheChapterMapShowsTheFriendsOnTheLevelTheyReachedInTheRaceAndListsThem()
         {
-            _cloud.AddUser("fb-bob", "1");
-            string ann = _cloud.AddUser("fb-ann", "1", ("iron_max_level", 3));
-            string carl = _cloud.AddUser("fb-carl", "1", ("papirus_max_level", 3));
+            _cloud.Server.AddUser("fb-bob", "1");
+            string ann = _cloud.Server.AddUser("fb-ann", "1", ("iron_max_level", 3));
+            string carl = _cloud.Server.AddUser("fb-carl", "1", ("papirus_max_level", 3));
             Start("fb-bob");
             Profile("fb-ann", "Ann", "Lee");
             Friends.AddBulk(UserStorageComponent.GetInstance().GetUser(), new List<int> { int.Parse(ann), int.Parse(carl) });
@@ -318,8 +314,8 @@ namespace Game.Tests
         public void OnGooglePlusTheInviteButtonTurnsToTheOthersToMailThemAndOnGameCenterEveryFriendPlays()
         {
             Account("g-bob|Bob Stone|", "g-ann|Ann Lee|;g-gus|Gus Hill|");
-            _cloud.AddUser("g-gus", "2");
-            _cloud.AddUser("g-ann", "1");
+            _cloud.Server.AddUser("g-gus", "2");
+            _cloud.Server.AddUser("g-ann", "1");
             Start();
             OpenFriends();
             _play.Do("press GooglePlus");
