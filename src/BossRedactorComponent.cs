@@ -73,12 +73,12 @@ public class BossRedactorComponent : BaseRedactorComponent, IRedactorComponent {
         // levels with no boss.
         _WriteAllData();            // устанавливаем начальные значения всем настройкам боссов и записываем их в _data
 
-        Grid grid = Grid.GetInstance();
-        grid.AddListener("on_instantiate_boss", _OnInstantiateBoss);
-
         // Events are subscribed only the first time. A repeated Initialize must not add the same
         // handlers twice.
         if (_checkboxIsBossLevel == null) {
+            Grid grid = Grid.GetInstance();
+            grid.AddListener("on_instantiate_boss", _OnInstantiateBoss);
+
             _checkboxIsBossLevel = GetComponent<UICheckbox>();
             _InitializeEvents();
         }
