@@ -57,9 +57,11 @@ public class ChapterStatisticComponent : Norveren.SceneComponent {
 
 	private void _SendStatisticDataToStatisticItems() {
 		foreach(var levelNum in _statisticDataForLevels.Keys) {
-			// Every level number in the data must have a button; otherwise the dictionary lookup
-			// throws.
-			_dictStatisticItems[levelNum].SendFriendIds(_statisticDataForLevels[levelNum]);
+			// Level numbers that have no button in this chapter are skipped.
+			ChapterStatisticItemComponent item;
+			if(_dictStatisticItems.TryGetValue(levelNum, out item)) {
+				item.SendFriendIds(_statisticDataForLevels[levelNum]);
+			}
 		}
 	}
 	string _GetWatchedObject() {
