@@ -45,6 +45,8 @@ public class ChapterStatisticItemComponent : SceneComponent
 
     private Texture _playerAvatar;
 
+    private int _loadedFriendsAvatarsCount;
+
     private bool _isLoadingOwnProfile;
 
     void Awake()
@@ -170,12 +172,12 @@ public class ChapterStatisticItemComponent : SceneComponent
     {        
         WWW wwwPlayer = new WWW(friendAvatarLink);
         yield return wwwPlayer     ;
-        // The link is the dictionary key, so two profiles sharing one avatar link make Add throw
-        // and the count never reaches the friend count.
-        _dictTexturesAvatars.Add(friendAvatarLink, wwwPlayer.texture);
-        // Completion is detected by counting stored textures against requested ids, so a profile
+        // The link is the dictionary key, so profiles sharing one avatar link share one entry.
+        _dictTexturesAvatars[friendAvatarLink] = wwwPlayer.texture;
+        _loadedFriendsAvatarsCount++;
+        // Completion is detected by counting finished downloads against requested ids, so a profile
         // that never answers leaves the avatars undrawn.
-        if(_dictTexturesAvatars.Count == _idFriends.Count)
+        if(_loadedFriendsAvatarsCount == _idFriends.Count)
         { 
             _OnFinishLoadFriendsAvatar();
         }
@@ -205,7 +207,7 @@ public class ChapterStatisticItemComponent : SceneComponent
         if(_playerAvatar != null)
         {
             string playerAvatarLink = _parametersProfilePlayer["avatar"].ToString();         
-            _dictTexturesAvatars.Add(playerAvatarLink, _playerAvatar);
+            _dictTexturesAvatars[playerAvatarLink] = _playerAvatar;
              // After the player's texture is appended, the order is reversed so the player comes
              // first, then friends in reverse arrival order.
              _dictTexturesAvatars = _dictTexturesAvatars.Reverse().ToDictionary(x => x.Key, y => y.Value);      
