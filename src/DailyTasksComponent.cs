@@ -35,6 +35,7 @@ public class DailyTasksComponent : SceneComponent
 	private UserStorageComponent _userStorage;
 	private MainSceneController _sceneController;
 	private RandomGiftMagic _randomGiftMagic;
+	private bool _isRewardInProgress;
 
 	public override void OnStart() 
 	{
@@ -115,7 +116,7 @@ public class DailyTasksComponent : SceneComponent
 
 	private void _OnFinishUpdatingStorage(GameEvent evnt)
 	{
-		if (PlayerPrefs.HasKey(REWARD_PLAYER_KEY)) 
+		if (PlayerPrefs.HasKey(REWARD_PLAYER_KEY) && !_isRewardInProgress) 
 		{
 			RewardPlayerWithCurrentDayGift();
 			PlayerPrefs.DeleteKey(REWARD_PLAYER_KEY);
@@ -351,6 +352,8 @@ public class DailyTasksComponent : SceneComponent
 		// A listener is added on each call, so repeated rewards leave several _OnUpdateItems
 		// handlers attached.
 		_userStorage.AddListener("on_update_concrete_items", _OnUpdateItems);
+		// Only an update that is really sent is awaited; a storage refresh replaces unsent counts.
+		_isRewardInProgress = _userStorage.IsCloudUserExist() && InternetServiceComponent.GetInstance().IsInternetEnabled();
 		_userStorage.UpdateItems(_products);
 	}
 
@@ -359,6 +362,7 @@ public class DailyTasksComponent : SceneComponent
 		// The pending flag is cleared only once storage reports the items updated, so a failed
 		// update is retried later.
 		PlayerPrefs.DeleteKey(REWARD_PLAYER_KEY);
+		_isRewardInProgress = false;
 		_userStorage.Synchronize();
 	}
 }
