@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Globalization;
 
 /// <summary>
 /// A mutable JSON value of one DataType, with implicit conversions to and from plain C# values.
@@ -233,9 +234,9 @@ public class DataObject
 					if(_type == DataType.Bool)
 							return (_boolValue) ? "true" : "false";
 					else if(_type == DataType.String) 
-							return "\"" + _stringValue + "\"";
+							return "\"" + _EscapeJson(_stringValue) + "\"";
 					else if(_type == DataType.Double) 
-							return _doubleValue.ToString();
+							return _doubleValue.ToString(CultureInfo.InvariantCulture);
 					else if(_type == DataType.Array) 
 							return ArrayToString();
 					else if(_type == DataType.Object) 
@@ -270,7 +271,7 @@ public class DataObject
 	
 					foreach(KeyValuePair<string, DataObject> pair in _objectValue)
 					{
-							sb.Append("\"" + pair.Key + "\"");
+							sb.Append("\"" + _EscapeJson(pair.Key) + "\"");
 							sb.Append(':');
 							sb.Append(pair.Value.ToJsonString());
 							sb.Append(',');
@@ -282,6 +283,33 @@ public class DataObject
 					return sb.ToString();  
 			}
 	
+		private static string _EscapeJson(string s)
+			{
+					if(s == null)
+							return "";
+					StringBuilder sb = new StringBuilder();
+					foreach(char c in s)
+					{
+							switch(c)
+							{
+									case '"': sb.Append("\\\""); break;
+									case '\\': sb.Append("\\\\"); break;
+									case '\n': sb.Append("\\n"); break;
+									case '\r': sb.Append("\\r"); break;
+									case '\t': sb.Append("\\t"); break;
+									case '\b': sb.Append("\\b"); break;
+									case '\f': sb.Append("\\f"); break;
+									default:
+											if(c < ' ')
+													sb.Append("\\u" + ((int)c).ToString("x4"));
+											else
+													sb.Append(c);
+											break;
+							}
+					}
+					return sb.ToString();
+			}
+
 		/// <summary>
 		/// Unlike ToJsonString, a String comes back unquoted, and the implicit string conversion
 		/// relies on this.
