@@ -40,6 +40,7 @@ public class DialogWindow : SceneComponent, IDialog {
 
 	public virtual void ShowDialogWindow () {
 		this.gameObject.SetActive (true);
+		this.transform.localScale = _dialogNormalSize;
 		if (_fullscreenBackground) {
 			_fullscreenBackground.gameObject.SetActive (true);
 		}
