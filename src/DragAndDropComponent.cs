@@ -59,6 +59,7 @@ public class DragAndDropComponent : Norveren.SceneComponent {
         if (targetDragCell.IsBlocked())
         {
             transform.localPosition = _startPosition;
+            return;
         }
         
         // Empty cells and enemy-occupied cells both dispatch EVENT_ON_DRAG_ON_CELL. An allied unit
