@@ -27,8 +27,8 @@ public class DragBlockCellComponent : SceneComponent {
 		RaycastHit hit;
 		Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
 
-		// The source cell is unblocked before any check, so a failed drop also leaves it
-		// unblocked.
+		// The source cell is unblocked before any check, so a drop off the board takes the block
+		// off; a drop on a cell with a unit or a block puts it back.
 		_cell.SetBlocked(state: false);
 
 		if (! Physics.Raycast(ray, out hit)) {
@@ -60,6 +60,9 @@ public class DragBlockCellComponent : SceneComponent {
 			transform.localPosition = _startPosition;
 			_cell.SetBlocked(state: false);
 			hitedCell.SetBlocked(state: true);
+		} else {
+			transform.localPosition = _startPosition;
+			_cell.SetBlocked(state: true);
 		}
 	}
 
