@@ -104,6 +104,20 @@ public class FriendsSceneController : SceneController
         {
             _internetService.RemoveListener("on_internet_state_completed", _OnCheckInternet);
         }
+
+        if(_socialComponent != null)
+        {
+            _socialComponent.RemoveListener("api_login_success", OnSocialApiLoginSuccess);
+            _socialComponent.RemoveListener("api_login_error", OnSocialLoginError);
+            _socialComponent.RemoveListener("api_prepare_login", OnSocialPrepareLogin);
+            _socialComponent.RemoveListener("app_friends_complete", OnSocialAppFriendsLoad);
+            _socialComponent.RemoveListener("on_fail_login", _OnFailLogin);
+            _socialComponent.RemoveListener("on_fail_login_google_plus", _OnFailLoginGooglePlus);
+            _socialComponent.RemoveListener("on_user_cancelled_permissions", _OnUserCanceledPermissions);
+            _socialComponent.RemoveListener("on_cancel_login", _OnCancelLogin);
+        }
+
+        GameUser.GetInstanse().RemoveListener("on_repeated_login", _OnRepeatedLogin);
     }
     private bool _IsExistInternetService()
     {
@@ -581,6 +595,8 @@ public class FriendsSceneController : SceneController
             LoadScene ("OnlinePlayboard");
             return;
         }
+
+        HidePreloader();
 
         if(_notInternetDialog != null)
         {
