@@ -233,7 +233,7 @@ public class GameCenterComponent : SocialComponent
             return true;
         }
 
-        bool success = false;
+        bool success = true;
 
         Social.ReportProgress(achievementID, progressCompleted, (bool result) => {
             if (result) {
