@@ -217,17 +217,12 @@ public class Gomoku : EventDispatcher
 	}
 	
 	/// <summary>
-	/// The tie check runs before the line checks. On a full board that also holds a winning line,
-	/// EVENT_TIE is dispatched first and then the win or loss event.
+	/// The tie check runs after the line checks. On a full board that also holds a winning line,
+	/// only the win or loss event is dispatched.
 	/// </summary>
 	private void _CheckGameFinished()
 	{
-		IEnumerable<KeyValuePair<Vector2, int>> matches =
-			fieldOfCell.Where(x => x.Value == EMPTY);
-		if (_IsMatchesExist(matches) == false) {
-			_isGameFinished = true;
-			Dispatch(EVENT_TIE, new GameEvent());
-		}
+		IEnumerable<KeyValuePair<Vector2, int>> matches;
 		for (int row = ONE; row <= SIZE_FIELD_Y; row++) {
 			// Rows are matched by y and columns by x, casting to int. This relies on keys being
 			// whole numbers.
@@ -266,6 +261,12 @@ public class Gomoku : EventDispatcher
 		matches = _CalculateSecondDiagonalForTypeZero(ref moveCell);
 		if (_IsGameFinished(_SummValuesOfCollections(matches))) {
 			return;
+		}
+
+		matches = fieldOfCell.Where(x => x.Value == EMPTY);
+		if (_IsMatchesExist(matches) == false) {
+			_isGameFinished = true;
+			Dispatch(EVENT_TIE, new GameEvent());
 		}
 	}
 
