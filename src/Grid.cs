@@ -1101,12 +1101,12 @@ public class Grid : SceneComponent
     private Vector3 _GetCellPosition(int columnPosition, int rowPosition, int columns, int rows)
     {
         float passedColumns = columnPosition - columns / 2f + START_OFFCET_CELL_IN_GRID;
-        float xPos = transform.position.x + passedColumns;
+        float xPos = passedColumns;
         float passedRows = rowPosition - rows / 2f + START_OFFCET_CELL_IN_GRID;
-        float yPos = transform.position.y - passedRows;
-        // The grid position is multiplied by scale here and is then used as localPosition.
-        // _InstantiateCell also scales the cell by scale.
-        return new Vector3(xPos * scale, yPos * scale, transform.position.z);
+        float yPos = -passedRows;
+        // The offset from the grid centre is multiplied by scale here and is then used as
+        // localPosition. _InstantiateCell also scales the cell by scale.
+        return new Vector3(xPos * scale, yPos * scale, 0f);
     }
 
     private Cell _InstantiateCell(Vector3 position, int columnPosition, int rowPosition)
