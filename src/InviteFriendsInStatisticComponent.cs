@@ -293,6 +293,12 @@ public class InviteFriendsInStatisticComponent : SceneComponent
 
 	private void _OnCloseDialogFailLogin(GameEvent evnt) 
 	{
+		if (_panelSocialPlatform == null) 
+		{
+			_CreateSocialPlatformDialog();
+			return;
+		}
+
 		_panelSocialPlatform.SetActive(true);
 	}
 }
