@@ -153,7 +153,7 @@ public class MainSceneController : Game.SceneController {
 	}
 
 	private void Update() {
-		if(Input.GetKeyUp(KeyCode.O))
+		if(Application.isEditor && Input.GetKeyUp(KeyCode.O))
 		{
 			PlayerPrefs.DeleteAll();
 		}

@@ -31,6 +31,12 @@ namespace UnityEngine
             }
         }
 
+        // The host plays the built game, not the editor.
+        public static bool isEditor
+        {
+            get { return false; }
+        }
+
         public static bool runInBackground { get; set; }
 
         public static ThreadPriority backgroundLoadingPriority { get; set; }
