@@ -228,7 +228,7 @@ namespace Game.Tests
             new Storage(CloudUser).GetAllProducts(r => products = r);
             play.Run(0.5f);
             Assert.Equal(6, ((List<Product>)products).Count);
-            Assert.Equal(2, play.Log.Count(line => line.StartsWith("Cloud API: http://api.service.example/auth/")));
+            Assert.Equal(2, play.Log.Count(line => line.StartsWith("Cloud API: https://api.service.example/auth/")));
         }
     }
 }

@@ -6,7 +6,7 @@ using UnityEngine;
 namespace Norveren.Cloud {
 	
 	public class ApiClient {
-		public const string SERVER_URL = "http://api.service.example";
+		public const string SERVER_URL = "https://api.service.example";
 		public const string SANDBOX_SERVER_URL = "http://api.sandbox.service.example";
 		
 		private readonly string _appId;
