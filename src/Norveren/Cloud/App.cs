@@ -127,6 +127,10 @@ namespace Norveren.Cloud {
 			string code = (string)error["code"];
 			if(_instance._IsErrorUnAuthorize(code)){
 				_instance._HandlerErrorUnAuthorize();	
+			} else {
+				_instance._ResetCountFailConnectCloud();
+				_instance.Dispatch(App.EVENT_ON_FAIL_CONNECT, new GameEvent());
+				_OnConnected = null;
 			}
 		}
 		
