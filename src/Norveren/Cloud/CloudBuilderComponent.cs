@@ -73,6 +73,9 @@ namespace Norveren.Cloud {
 				
 				if(_HasResponseError(www)){
 					Debug.Log("Cloud API Response [No Internet]"+www.text);
+					if(OnReceive!=null){
+						OnReceive(_ErrorResponse(www.error),OnPostReceive);
+					}
 					Destroy(this);
 					yield break;
 				}
@@ -89,6 +92,15 @@ namespace Norveren.Cloud {
 				}
 				
 				Destroy(this);
+			}
+			
+			private Dictionary<string, object> _ErrorResponse(string message){
+				Dictionary<string, object> error = new Dictionary<string, object>();
+				error.Add("code", App.STATUS_ERROR_SYSTEM_EXCEPTION);
+				error.Add("message", message);
+				Dictionary<string, object> result = new Dictionary<string, object>();
+				result.Add("error", error);
+				return result;
 			}
 			
 			private bool _HasResponseError(WWW www){
