@@ -72,7 +72,7 @@ namespace Norveren.Cloud{
 
 			if (error != string.Empty) {
 				Debug.LogException(new Exception(error));
-				OnLoadListDictionaries(new Exception(error));
+				if (OnLoadListDictionaries != null) OnLoadListDictionaries(new Exception(error));
 				return;
 			}
 
@@ -93,7 +93,7 @@ namespace Norveren.Cloud{
 
 			// The callback receives the same list instance that is now stored in
 			// _listDictionaries.
-			OnLoadListDictionaries(listDictionaries);
+			if (OnLoadListDictionaries != null) OnLoadListDictionaries(listDictionaries);
 		}
 
 		/**
