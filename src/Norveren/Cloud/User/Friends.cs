@@ -120,7 +120,7 @@ namespace Norveren.Cloud.User {
 
 			if (error != string.Empty) {
 				Debug.LogException(new Exception(error));
-				OnLoad(null);
+				if (OnLoad != null) OnLoad(null);
 				return;
 			}
 
@@ -146,7 +146,7 @@ namespace Norveren.Cloud.User {
 				infoFriends.Add( info );
 			}
 
-			OnLoad(infoFriends);
+			if (OnLoad != null) OnLoad(infoFriends);
 		}
 		
 		public static void Remove ( User user, int idFriend) {
