@@ -80,7 +80,7 @@ namespace Norveren.Cloud.User
 			// On error the callback receives an Exception object, not null.
 			if (error != string.Empty) {
 				Debug.LogException(new Exception(error));
-				OnSet(new Exception(error));
+				if (OnSet != null) OnSet(new Exception(error));
 				return;
 			}
 
@@ -94,7 +94,7 @@ namespace Norveren.Cloud.User
 			_avatarHash = result["avatar_hash"];
 			_name = result["name"].ToString();
 
-			OnSet(result);
+			if (OnSet != null) OnSet(result);
 		}
 		/**!
 		* @brief загружает профиль пользователя асинхронно (по умолчанию текущего пользователя)
@@ -130,7 +130,7 @@ namespace Norveren.Cloud.User
 
 			if (error != string.Empty) {
 				Debug.LogException(new Exception(error));
-				OnGet(new Exception(error));
+				if (OnGet != null) OnGet(new Exception(error));
 				return;
 			}
 
@@ -142,7 +142,7 @@ namespace Norveren.Cloud.User
 			_avatarHash = result["avatar_hash"];
 			_name = result["name"].ToString();
 
-			OnGet(result);
+			if (OnGet != null) OnGet(result);
 		}
 
 		public string GetFirstName ()
