@@ -127,9 +127,9 @@ public class OnlineGameTimer : EventDispatcher
 
     public bool IsAllowNetRequests()
     {
-        // The second test is true at every tick except 30, so this returns true at all ticks but
-        // 30, including 0 and 1.
-        return ((_tickCount >= MINIMAL_TICK_VALUE_FOR_ALLOW_NET_REQUEST) ||
+        // The second test is true at every tick except 30, so this returns true from tick 2 up to
+        // 29.
+        return ((_tickCount >= MINIMAL_TICK_VALUE_FOR_ALLOW_NET_REQUEST) &&
                 (_tickCount != MAXIMAL_TICK_VALUE_FOR_ALLOW_NET_REQUEST));
     }
 
