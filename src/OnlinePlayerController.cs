@@ -468,12 +468,11 @@ public class OnlinePlayerController : Game.SceneController
 			return;
 		}
 		Debug.Log("OnlinePlayerController::HandleOpponentInternetProblem");
-		_OnGameFinished(false);
+		_OnGameFinished(true);
 		ShowWinPanel();
 		// ShowWinPanel has just created or kept winDialog, and this call then fills it with the
 		// internet-problem texts.
 		_onlineFactoryUi.SetParametersDialogOpponentInternetProblem(winDialog, _earndMoney, OnClickShareButton, OnClickExitToMainMenu, OnClickReplay);
-		_DispatchOnCompleteFight();
 	}
 
 	/// <summary>
@@ -490,7 +489,6 @@ public class OnlinePlayerController : Game.SceneController
 		_OnGameFinished(false);
 		ShowWinPanel();
 		_onlineFactoryUi.SetParametersDialogPlayerInternetProblem(winDialog, _earndMoney, OnClickShareButton, OnClickExitToMainMenu, OnClickReplay);
-		_DispatchOnCompleteFight();
 	}
 
 	/// <summary>
