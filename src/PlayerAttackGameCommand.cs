@@ -93,9 +93,12 @@ public class PlayerAttackGameCommand : GameCommand
 
     private void _HandlePlayerLoseToWarrior (string win_type)
     {
-        var unitIndex = System.Convert.ToInt32(win_type);
+        int unitIndex;
         var swapCount = (int)Vector2.one.x;
-        _grid.cellToMoveTo.unit.ChangeUnitTo(unitIndex, swapCount, true, true, true);
+        if (int.TryParse(win_type, out unitIndex))
+        {
+            _grid.cellToMoveTo.unit.ChangeUnitTo(unitIndex, swapCount, true, true, true);
+        }
 
         var animation = new TurnAnimation(_grid, _grid.cellToMoveFrom, _grid.cellToMoveTo, _grid.cellToMoveTo);
         controller.DelayChangeTurn(0f);
