@@ -27,7 +27,7 @@ public class PvpStarredUnitComponent {
     }
 
     private void _MakeUnitsStarred(int countStarredUnits, List<Cell> opponentWarriors) {
-        for (int i = 0; i <= countStarredUnits - 1; i++) {
+        for (int i = 0; i <= countStarredUnits - 1 && i < opponentWarriors.Count; i++) {
             // Cells without a unit are skipped rather than replaced, so fewer than three units may
             // end up starred.
             if ( ! opponentWarriors[i].HasUnit()) {
