@@ -76,6 +76,8 @@ public class ShopController : Game.SceneController {
 	private void OnDestroy() {
 		base.OnDestroy();
 		_internetService.RemoveListener("on_internet_state_completed",_OnCheckInternet);
+		_userStorage.RemoveListener("on_update_item",_OnUpdateItemGetByAdvertising);
+		_userStorage.RemoveListener("on_synchronize_item",_OnSynchronizeItemGetByAdvertising);
 	}
 	private void _HandlerNoInternet() {
 		HidePreloader();
@@ -266,10 +268,12 @@ public class ShopController : Game.SceneController {
 		_userStorage.UpdateItem(_productByAdvertising);
 	}
 	private void _OnUpdateItemGetByAdvertising(GameEvent evnt) {
+		_userStorage.RemoveListener("on_update_item",_OnUpdateItemGetByAdvertising);
 		_userStorage.AddListener("on_synchronize_item",_OnSynchronizeItemGetByAdvertising);
 		_userStorage.SynchronizeItem(_productByAdvertising);
 	}
 	private void _OnSynchronizeItemGetByAdvertising(GameEvent evnt) {
+		_userStorage.RemoveListener("on_synchronize_item",_OnSynchronizeItemGetByAdvertising);
 		Dispatch(EVENT_ON_BUY_COMPLETED,new GameEvent(_gameObjectProductByAdvertising));
 	}
 	private void _OnAdsFailed(GameEvent evnt) {
