@@ -916,7 +916,7 @@ public class SinglePlayerController : Game.SceneController
 
     private bool _IsPlayingAnyMagicAnimation()
     {
-        return playerMagic.IsPalyingAnimation() && _magicAi.IsPalyingAnimation();
+        return playerMagic.IsPalyingAnimation() || _magicAi.IsPalyingAnimation();
     }
 
     private float _GetTimeThinkingAiMagic()
@@ -1016,7 +1016,8 @@ public class SinglePlayerController : Game.SceneController
     }
 
     /// <summary>
-    /// At most 2 starred units.
+    /// The clamp is 2, but _MakeUnitsStarred loops to it inclusive, so up to 3 units get stars,
+    /// one for each of StarGrid's MAX_STARS_COUNT slots.
     /// </summary>
     private static int _GetCountStarredUnits(List<Cell> opponentWarriors)
     {
