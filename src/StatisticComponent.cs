@@ -367,9 +367,12 @@ public class StatisticComponent : Norveren.SceneComponent
         // Relies on the dictionary's first key being the first tab; this is called before the
         // win/lose merge, so that key is never the merged name.
         OnClickHeaderButton(_statisticPanels.First().Key);
-        // Throws KeyNotFoundException if either "win_cnt" or "lose_cnt" was filtered out, because
-        // the panels are looked up directly.
-        _ConcatenatePanels("win_cnt", "lose_cnt");
+        // The panels are looked up directly, so they are merged only when both "win_cnt" and
+        // "lose_cnt" exist.
+        if (_statisticPanels.ContainsKey("win_cnt") && _statisticPanels.ContainsKey("lose_cnt"))
+        {
+            _ConcatenatePanels("win_cnt", "lose_cnt");
+        }
         _isAllLoaded = true;
         // The delay gives the grids a frame to reposition before the screen is shown.
         Invoke("_DisablePreloader", 1.0f);
