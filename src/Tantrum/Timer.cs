@@ -69,10 +69,12 @@ namespace Tantrum
 
 					_invokeItems[i].method();
 
-					// The callback may have cancelled itself, in which case index i may no longer
-					// hold this item.
-					if(!_invokeItems.Contains(item))
+					// The callback may have cancelled itself or other items, in which case index i
+					// may no longer hold this item.
+					int idx = _invokeItems.IndexOf(item);
+					if(idx < 0)
 						continue;
+					i = idx;
 
 					// Repeating items advance from their scheduled time, not from now, so a late
 					// frame does not drift the schedule; after a long stall they fire once per
