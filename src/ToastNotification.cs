@@ -62,7 +62,7 @@ public class ToastNotification : SceneComponent
 	public  float lifeTime;
 	
 	/// <summary>
-	/// Read once when the class loads; Create replaces it for all later notices.
+	/// Read once when the class loads; Create replaces it, and it is read again when missing or destroyed.
 	/// </summary>
 	private static Camera _camera = UICamera.mainCamera;
 	
@@ -83,6 +83,8 @@ public class ToastNotification : SceneComponent
 	{
 		if(_instance == null)
 		{
+			if (_camera == null)
+				_camera = UICamera.mainCamera;
 			ToastNotification newToastMessage = CreateInstance<ToastNotification>();
 			
 			newToastMessage.gameObject.name = "ToastMessage";
@@ -119,6 +121,8 @@ public class ToastNotification : SceneComponent
 	
 	public static void ShowNotification(string text, float delay = DEFAULT_DELAY_SHOW_NOTIFICATION)
 	{
+		if (_camera == null)
+			_camera = UICamera.mainCamera;
 		ToastNotification newToastMessage = CreateInstance<ToastNotification>();
 		newToastMessage.gameObject.name = "ToastMessage";
 		Vector3 viewPortPoint1 = new Vector3(POSITION_X_TOAST, POSITION_Y_HIDDEN_TOAST, POSITION_Z_TOAST);
