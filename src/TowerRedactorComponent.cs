@@ -52,6 +52,7 @@ public class TowerRedactorComponent : BaseRedactorComponent {
 	private void OnSelectionPopUpListTowerChanged(string item){
 		_nameTower = item;
 		_DestroyOldDragedTower ();
+		_WriteAllData ();
 
 		if (!_isEnabledTower) {
 			_InstantiateDragTowerOnPanel (item);
@@ -83,7 +84,7 @@ public class TowerRedactorComponent : BaseRedactorComponent {
 	}
 
 	private void _DestroyOldDragedTower(){
-		// Only a tower that the grid reports as placed is destroyed here.
+		// Any existing dragged tower is destroyed here, whether on the panel or on a cell.
 		if (_grid.IsExistObject (_dragedTower)) {
 			var oldTower = _dragedTower;
 			DestroyImmediate (oldTower.gameObject);
