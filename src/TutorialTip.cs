@@ -64,12 +64,14 @@ public class TutorialTip : MonoBehaviour
 	public void ShowAlpha()
 	{
 		_hasToShow = true;
+		_hasToHide = false;
 		_startTime = Time.time;
 	}
 	
 	public void HideAlpha()
 	{
 		_hasToHide = true;
+		_hasToShow = false;
 		_startTime = Time.time;
 	}
 	
