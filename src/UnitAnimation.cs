@@ -70,7 +70,7 @@ public class UnitAnimation : MonoBehaviour
 
     /// <summary>
     /// Runs when any clip stops: it queues the Z reset, and after an attack or move clears the
-    /// active state and sends the star to the panel.
+    /// active state and, if this unit carries a star, sends the star to the panel.
     /// </summary>
     private void OnStopAnimation(GAFInternal.Core.IGAFMovieClip _clip)
     {
@@ -79,7 +79,7 @@ public class UnitAnimation : MonoBehaviour
         if(this._isPlayAtackAnimation || this._isPlayGoAnimation)
         {
             this._unitStateComponent.SetActiveState(false, this._unit);
-            if (this._grid.IsExistObject(this._star))
+            if (this._unit.isStarUnit && this._grid.IsExistObject(this._star))
             {
                 this._star.name = "StarOnUnit(Clone)";
                 this._star.transform.GetChild(0).gameObject.SetActive(true);
