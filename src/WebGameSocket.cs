@@ -47,7 +47,14 @@ public class WebGameSocket : GameSocket {
 
 		yield return StartCoroutine( _webSocket.Connect() );
 
-		// Set as soon as the connect coroutine returns; no failure is checked here.
+		if(_webSocket.error != null)
+		{
+			Debug.LogError("WebGameSocket:_Connect [Error = " + _webSocket.error + "]");
+
+			yield break;
+		}
+
+		// Set once the connect coroutine returns without an error.
 		_isConnected = true;
 
 		Debug.Log("WebGameSocket:_Connect [Success]");
