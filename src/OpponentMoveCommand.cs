@@ -167,8 +167,8 @@ public class OpponentMoveCommand : GameCommand
 
     private void _HandleOpponentAttackAndLose (int newTurn, string win_type, int col1, int row1, int col2, int row2)
     {
-        // A win_type of "5" takes the separate hole branch. Any other value must parse as a unit
-        // index.
+        // A win_type of "5" takes the separate hole branch. Any other value is shown as the unit
+        // index when it parses as one.
         if (IsHoleWin_type(win_type))
         {
             _HandleOpponentLoseToHole(col1, row1, col2, row2);
@@ -181,8 +181,11 @@ public class OpponentMoveCommand : GameCommand
     {
         _grid.cellToMoveFrom = _grid.GetCellByCoordinates(new Vector2(col1, row1));
         _grid.cellToMoveTo = _grid.GetCellByCoordinates(new Vector2(col2, row2));
-        var unitIndex = Convert.ToInt32(win_type);
-        _grid.cellToMoveTo.unit.ChangeUnitTo(unitIndex, 1, true, true, true);
+        int unitIndex;
+        if (int.TryParse(win_type, out unitIndex))
+        {
+            _grid.cellToMoveTo.unit.ChangeUnitTo(unitIndex, 1, true, true, true);
+        }
         // The TurnAnimation instance is not kept. It is built only to play the animation, and the
         // last argument is the cell that survives.
         var animation = new TurnAnimation(_grid, _grid.cellToMoveFrom, _grid.cellToMoveTo, _grid.cellToMoveTo);
