@@ -1314,13 +1314,14 @@ public class Grid : SceneComponent
     }
 
     /// <summary>
-    /// winType must be a numeric string, or Convert throws. When it differs from the real weapon,
-    /// the weapon is hidden after 2.0 s, which is 2.5 - 0.5. The target then shows its real weapon
-    /// after 2.5 s.
+    /// A winType that is not a number ("false", "nowintype") hides nothing. When it differs from
+    /// the real weapon, the weapon is hidden after 2.0 s, which is 2.5 - 0.5. The target then shows
+    /// its real weapon after 2.5 s.
     /// </summary>
     private void _WeaponChangeAnimation(OnlinePlayerController controller, int realWeapon, string winType, Cell cellTo)
     {
-        if (realWeapon != Convert.ToInt32(winType))
+        int shownWeapon;
+        if (int.TryParse(winType, out shownWeapon) && realWeapon != shownWeapon)
         {
             controller.cellHideWeapon = cellTo;
             controller.DelayedHideWeaponCell(DELAY_CHANGE_UNIT - 0.5f);
