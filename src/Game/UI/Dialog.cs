@@ -137,6 +137,7 @@ public class Dialog : SceneComponent, IDialog {
 	/// </summary>
 	public void ShowDialogWindow () {
 		gameObject.SetActive(true);
+		transform.localScale = _dialogNormalSize;
 		// Unlike the scaling variant, this assumes the background is assigned and fails when it is
 		// not.
 		_fullscreenBackground.gameObject.SetActive(true);
