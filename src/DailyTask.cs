@@ -18,7 +18,7 @@ public class DailyTask
     public void GetGiftValues(Cloud.ApiClient.HandlerPostReceive OnGetGift)
     {
         Dictionary<string, object> data         = new Dictionary<string, object>();
-        string                     savecloudUrl = "http://api.cloud.example" + DAILY_TASK_VALUES_DICTIONARY; 
+        string                     savecloudUrl = "https://api.cloud.example" + DAILY_TASK_VALUES_DICTIONARY; 
         Cloud.App.Api(savecloudUrl, data, _OnReceiveGift, OnGetGift);
         return;
     }
