@@ -394,8 +394,8 @@ namespace Game
         }
 
         /// <summary>
-        /// App reports an app it does not accept with EVENT_ON_FAIL_CONNECT, but a lost or refused
-        /// request with nothing, hence the time limit.
+        /// App reports an auth error or a failed request with EVENT_ON_FAIL_CONNECT; a request that
+        /// never ends reports nothing, hence the time limit.
         /// </summary>
         private void _ConnectCloud()
         {
