@@ -353,6 +353,51 @@ namespace Game.Tests
             Until(() => _play.Shows("Bad packet."));
         }
 
+        /// <summary>The other player's link goes silent for good: the win panel, a win counted, and one fight completed.</summary>
+        [Fact]
+        public void TheOtherPlayerGoneSilentIsAWinCountedOnce()
+        {
+            Start();
+            int completes = 0;
+            Find<OnlinePlayerController>().AddListener(Game.SceneController.EVENT_ON_COMPLETE_ARENA_FIGHT, e => completes++);
+            _server.Cut("bot");
+            Until(() => _play.Log.Contains("OnlinePlayerController::HandleOpponentInternetProblem"), 90f);
+            _play.Run(1f);
+            Assert.Equal((1, 0), (UserStorageComponent.GetInstance().GetProductCount("win_cnt"), UserStorageComponent.GetInstance().GetProductCount("lose_cnt")));
+            Assert.Equal(1, completes);
+        }
+
+        /// <summary>A lost attack whose answer has no unit class to show still ends the attack and passes the turn.</summary>
+        [Fact]
+        public void ALostAttackWithoutAWinTypeStillEndsTheAttackAndPassesTheTurn()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+            _play.Do("call OnClickArenaButton");
+            Until(listener.Pending);
+            using Socket server = listener.AcceptSocket();
+            listener.Stop();
+            void Send(params string[] packets) => server.Send(Encoding.UTF8.GetBytes(string.Join("^", packets) + "^"));
+            Send("{\"plugin\":\"User\",\"method\":\"signin\",\"status\":200,\"sid\":\"S1\"}",
+                "{\"plugin\":\"Game\",\"method\":\"join\",\"player\":1,\"race\":\"1\"}",
+                "{\"plugin\":\"Game\",\"method\":\"arrange\",\"units\":[{\"r\":3,\"c\":1,\"unit\":1},{\"r\":6,\"c\":2,\"unit\":4}]}");
+            Until(() => UnitAt(1, 3) != null && UnitAt(1, 2) != null);
+            _play.Do("call OnClickReadyButton 1");
+            Send("{\"plugin\":\"Game\",\"method\":\"start\",\"round\":\"begin\",\"turn\":1}");
+            OnlinePlayerController controller = Find<OnlinePlayerController>();
+            Until(() => controller.IsPlayersTurn());
+            _play.Run(1f);
+            _play.Do("press Cell(1.3)");
+            _play.Do("press Cell(1.2)");
+            Until(() => _play.Log.Any(l => l.StartsWith("Network::Send") && l.Contains("\"stroke\"")));
+            Send("{\"plugin\":\"Game\",\"method\":\"stroke\",\"status\":200,\"result\":\"lose\"}");
+            Until(() => !controller.IsPlayersTurn(), 5f);
+            _play.Run(3f);
+            Assert.Null(UnitAt(1, 3));
+            Assert.DoesNotContain(_play.Log, l => l.StartsWith("Exception"));
+        }
+
         private T Find<T>() where T : UnityEngine.Object => _play.Find<T>();
     }
 }
