@@ -77,5 +77,18 @@ namespace Game.Tests
             dispatcher.Dispatch("x");
             Assert.Equal(new[] { "first", "second", "added" }, calls);
         }
+
+        [Fact]
+        public void ATimerCallbackThatCancelsAnEarlierOneLeavesTheRestToRunOnce()
+        {
+            Play play = new Play(null);
+            int repeats = 0, cancels = 0, later = 0;
+            Tantrum.Timer.InvokableVoid repeat = () => repeats++;
+            Tantrum.Timer.InvokeTimeout(repeat, 10f, true);
+            Tantrum.Timer.InvokeTimeout(() => { cancels++; Tantrum.Timer.CancelInvoke(repeat); }, 0.1f);
+            Tantrum.Timer.InvokeTimeout(() => later++, 0.1f);
+            play.Run(0.5f);
+            Assert.Equal((0, 1, 1), (repeats, cancels, later));
+        }
     }
 }

@@ -55,19 +55,21 @@ namespace Game.Tests
             Assert.Equal(new[] { Gomoku.EVENT_PLAYER_LOSE }, _events);
         }
 
-        [Fact]
-        public void AFullBoardWithoutALineIsATie()
+        /// <summary>The ninth cross at (3, 3) on a board filled with the marks, and what it ended in.</summary>
+        [Theory]
+        [InlineData(new[] { 1, 10, 1, 1, 10, 10, 10, 1, 0 }, Gomoku.EVENT_TIE)]
+        [InlineData(new[] { 1, 10, 1, 10, 1, 10, 10, 1, 0 }, Gomoku.EVENT_PLAYER_WIN)]
+        public void AFullBoardWithoutALineIsATieAndWithOneAWin(int[] marks, string result)
         {
-            int[,] marks = { { 1, 10, 1 }, { 1, 10, 10 }, { 10, 1, 0 } };
             for (int x = 1; x <= 3; x++)
             {
                 for (int y = 1; y <= 3; y++)
                 {
-                    _gomoku.fieldOfCell[new Vector2(x, y)] = marks[x - 1, y - 1];
+                    _gomoku.fieldOfCell[new Vector2(x, y)] = marks[(x - 1) * 3 + y - 1];
                 }
             }
             Player(3, 3);
-            Assert.Equal(new[] { Gomoku.EVENT_TIE }, _events);
+            Assert.Equal(new[] { result }, _events);
         }
     }
 }
