@@ -249,11 +249,14 @@ namespace Game.Tests
         public void TheChapterMapShowsTheFriendsOnTheLevelTheyReachedInTheRaceAndListsThem()
         {
             _cloud.Server.AddUser("fb-bob", "1");
+            string dan = _cloud.Server.AddUser("fb-dan", "1", ("iron_max_level", 999));
             string ann = _cloud.Server.AddUser("fb-ann", "1", ("iron_max_level", 3));
             string carl = _cloud.Server.AddUser("fb-carl", "1", ("papirus_max_level", 3));
+            string dee = _cloud.Server.AddUser("fb-dee", "1", ("iron_max_level", 3));
             Start("fb-bob");
             Profile("fb-ann", "Ann", "Lee");
-            Friends.AddBulk(UserStorageComponent.GetInstance().GetUser(), new List<int> { int.Parse(ann), int.Parse(carl) });
+            Profile("fb-dee", "Dee", "Moe");
+            Friends.AddBulk(UserStorageComponent.GetInstance().GetUser(), new List<int> { int.Parse(dan), int.Parse(ann), int.Parse(carl), int.Parse(dee) });
             _play.Run(0.5f);
             _play.Do("call OnClickSingleButton");
             Until(() => Application.loadedLevelName == "ChapterMobile" && GameObject.Find("LevelPoint3")?.GetComponentsInChildren<UITexture>().Length == 2);
@@ -262,9 +265,25 @@ namespace Game.Tests
             Assert.Equal("OnClickFriendsButton", friends.functionName);
             friends.SendMessage("OnClick");
             Assert.True(_play.Shows("FriendsPanelLabel: Your friends on  the level 3"));
-            Assert.Equal(new[] { "Ann Lee" }, Rows("Name"));
+            Assert.Equal(new[] { "Ann Lee", "Dee Moe" }, Rows("Name").OrderBy(n => n));
             Assert.Equal(2, GameObject.Find("LevelPoint1").GetComponentsInChildren<UITexture>().Length);
             Assert.Empty(GameObject.Find("LevelPoint4").GetComponentsInChildren<UITexture>());
+        }
+
+        /// <summary>The saved platform's log-in from the ranking fails: closing the message offers the platforms.</summary>
+        [Fact]
+        public void ASavedPlatformThatFailsFromTheRankingOffersThePlatformsOnClose()
+        {
+            Account(null, null);
+            _cloud.Server.AddUser("fb-bob", "1");
+            Start("fb-bob");
+            _play.Do("press StatisticsPanel");
+            _play.Run(1f);
+            _play.Do("press InviteButton");
+            Until(() => _play.Shows("Message: Couldn't connect to social network, please try again"));
+            _play.Do("press Close");
+            _play.Run(0.5f);
+            Assert.True(_play.Shows("Title: Choose your social network"));
         }
 
         [Fact]
