@@ -149,6 +149,20 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A gift still pending at a start reaches the cloud once, though the storage is not there yet when it is granted.</summary>
+        [Fact]
+        public void APendingGiftAtAColdStartReachesTheCloudOnce()
+        {
+            using (CloudTests.CloudRun cloud = new CloudTests.CloudRun())
+            {
+                string id = cloud.Server.AddUser(Engine.DeviceId, "0", ("money", 500), ("magic_fireball", 7));
+                Play play = Menu(("daily_task_completed", "1:" + Today), ("last_completed_daily_task_day", 1), ("reward_player", ""));
+                play.Run(1f);
+                Assert.Equal(8, cloud.Server.Count(id, "magic_fireball"));
+                Assert.False(PlayerPrefs.HasKey("reward_player"));
+            }
+        }
+
         [Fact]
         public void StarsCountToTenOnceADayAndTheTenthCompletesTheNextDay()
         {
