@@ -218,6 +218,12 @@ namespace Game.Tests
             Assert.Equal(friend, ((List<Dictionary<string, object>>)found).Single()["id"]);
             Assert.Equal("Ann [Lee]", ((Dictionary<string, object>)profile)["name"]);
             Assert.Equal(new List<object> { friend }, ((Dictionary<string, object>)added)["friends"]);
+            new Profile(CloudUser).Set(new Dictionary<string, object> { ["name"] = "Ann Lee" });
+            new Profile(CloudUser).Get();
+            Friends.Load(CloudUser);
+            new Norveren.Cloud.Dictionary("daily_tasks");
+            play.Run(0.5f);
+            Assert.DoesNotContain(play.Log, line => line.Contains("NullReferenceException"));
 
             string search = play.Log.Last(line => line.Contains("/users/search/")).Substring("Cloud API: ".Length);
             WWW changed = new WWW(search.Replace("nobody", "anybody"));
@@ -229,6 +235,18 @@ namespace Game.Tests
             play.Run(0.5f);
             Assert.Equal(6, ((List<Product>)products).Count);
             Assert.Equal(2, play.Log.Count(line => line.StartsWith("Cloud API: https://api.service.example/auth/")));
+        }
+
+        /// <summary>An auth request that gets no answer sends the game offline at once, not after the time limit.</summary>
+        [Fact]
+        public void ALostAuthRequestGoesOfflineAtOnce()
+        {
+            using CloudRun cloud = new CloudRun();
+            Engine.HostMap.Remove("api.service.example");
+            Play play = new Play("MainMobile", ("gameWasPlayed", "true"));
+            play.Run(12f);
+            Assert.Contains(play.Log, l => l.StartsWith("Cloud API Response [No Internet]"));
+            Assert.DoesNotContain(play.Log, l => l.Contains("Cloud does not answer") || l.Contains("NullReferenceException"));
         }
     }
 }
