@@ -107,6 +107,19 @@ namespace Game.Tests
             Assert.True(play.Shows("CurrentLevel: 3") && NoErrors(play));
         }
 
+        /// <summary>A block dropped on a cell that holds a unit goes back to its cell; one dropped on the side panel is taken off.</summary>
+        [Fact]
+        public void ABlockGoesBackFromATakenCellAndTheSidePanelTakesItOff()
+        {
+            Play play = Editor(null, ("RedactorLevel", "3"));
+            play.Do("drag Block Cell(2.3)");
+            play.Do("drag Cell(2.3) Cell(2.1)");
+            Assert.Equal(new List<Vector2> { new Vector2(2, 3) }, Blocked());
+            Assert.All(Enumerable.Range(1, 4), i => Assert.Equal(Vector2.zero, (Vector2)At(2, 3).transform.Find("SpriteBlocked" + i).localPosition));
+            play.Do("drag Cell(2.3) Panel");
+            Assert.Empty(Blocked());
+        }
+
         [Fact]
         public void FieldsKeepTheirBounds()
         {
