@@ -36,17 +36,17 @@ public class BottomSlidingPanelComponent : SceneComponent
     {
         // Converts screen-pixel drag deltas into NGUI root units. For example, activeHeight 720 on
         // a 1440 px screen gives a factor of 0.5.
-        float a = (float)this.rootObject.activeHeight / (float)Screen.height;
-        Vector3 v1 = new Vector3(this.transform.localPosition.x + delta.x * a, this.transform.localPosition.y + delta.y * a, this.transform.localPosition.z);
-        Vector3 v2 = FindProectionPoint(v1, closedPositionPoint.transform.localPosition, openedPositionPoint.transform.localPosition);
-        v2.z = this.transform.localPosition.z;
+        float pixelsToRootUnits = (float)this.rootObject.activeHeight / Screen.height;
+        Vector3 draggedPosition = new Vector3(this.transform.localPosition.x + delta.x * pixelsToRootUnits, this.transform.localPosition.y + delta.y * pixelsToRootUnits, this.transform.localPosition.z);
+        Vector3 projectedPosition = FindProectionPoint(draggedPosition, closedPositionPoint.transform.localPosition, openedPositionPoint.transform.localPosition);
+        projectedPosition.z = this.transform.localPosition.z;
         // The drag is clamped to the segment between the two points: a projection farther than
         // half the length from the midpoint is rejected.
-        Vector3 v3 = Vector3.Lerp(this.closedPositionPoint.localPosition, this.openedPositionPoint.localPosition, 0.5f);
-        float num = Vector3.Distance(this.closedPositionPoint.localPosition, this.openedPositionPoint.localPosition) / 2f;
-        if ((double) Vector3.Distance(v2, v3) > (double) num)
+        Vector3 middlePoint = Vector3.Lerp(this.closedPositionPoint.localPosition, this.openedPositionPoint.localPosition, 0.5f);
+        float halfLength = Vector3.Distance(this.closedPositionPoint.localPosition, this.openedPositionPoint.localPosition) / 2f;
+        if (Vector3.Distance(projectedPosition, middlePoint) > halfLength)
             return;
-        this.transform.localPosition = v2;
+        this.transform.localPosition = projectedPosition;
     }
 
     /// <summary>
@@ -81,12 +81,12 @@ public class BottomSlidingPanelComponent : SceneComponent
 
     protected bool _IsNeedToOpenContentPanel()
     {
-        return (double) Vector3.Distance(this.closedPositionPoint.localPosition, this.transform.localPosition) > (double) this.toggleDistanceToOpen;
+        return Vector3.Distance(this.closedPositionPoint.localPosition, this.transform.localPosition) > this.toggleDistanceToOpen;
     }
 
     protected bool _IsNeedToCloseContentPanel()
     {
-        return (double) Vector3.Distance(this.openedPositionPoint.localPosition, this.transform.localPosition) > (double) this.toggleDistanceToClose;
+        return Vector3.Distance(this.openedPositionPoint.localPosition, this.transform.localPosition) > this.toggleDistanceToClose;
     }
 
     public void Open()
@@ -95,10 +95,10 @@ public class BottomSlidingPanelComponent : SceneComponent
         // logic.
         _AddCloseHandlerForSystemButtonBack();
         Hashtable hashtable = new Hashtable();
-        hashtable.Add("position", (object)this.openedPositionPoint);
-        hashtable.Add("time", (object)this.stabilizationTime);
-        hashtable.Add("easetype", (object)this.easeType);
-        hashtable.Add("oncomplete", (object)"OnPanelOpenedHandler");
+        hashtable.Add("position", this.openedPositionPoint);
+        hashtable.Add("time", this.stabilizationTime);
+        hashtable.Add("easetype", this.easeType);
+        hashtable.Add("oncomplete", "OnPanelOpenedHandler");
         iTween.MoveTo(this.gameObject, hashtable);
         // The state flips as the tween starts, not when it ends. OnPanelOpened fires later,
         // through iTween's oncomplete message.
@@ -120,12 +120,12 @@ public class BottomSlidingPanelComponent : SceneComponent
     public void Close()
     {
         Hashtable hashtable = new Hashtable();
-        hashtable.Add("position", (object)this.closedPositionPoint);
-        hashtable.Add("time", (object)this.stabilizationTime);
-        hashtable.Add("easetype", (object)this.easeType);
+        hashtable.Add("position", this.closedPositionPoint);
+        hashtable.Add("time", this.stabilizationTime);
+        hashtable.Add("easetype", this.easeType);
         // iTween calls oncomplete by name with SendMessage, so renaming OnPanelClosedHandler
         // silently stops OnPanelClosed.
-        hashtable.Add("oncomplete", (object)"OnPanelClosedHandler");
+        hashtable.Add("oncomplete", "OnPanelClosedHandler");
         iTween.MoveTo(this.gameObject, hashtable);
         this._isClosed = true;
         if (this.OnPanelStartClosing == null)
@@ -163,18 +163,18 @@ public class BottomSlidingPanelComponent : SceneComponent
     public void MovePanelToOpenedPosition()
     {
         Hashtable hashtable = new Hashtable();
-        hashtable.Add("position", (object)this.openedPositionPoint);
-        hashtable.Add("time", (object)this.stabilizationTime);
-        hashtable.Add("easetype", (object)iTween.EaseType.spring);
+        hashtable.Add("position", this.openedPositionPoint);
+        hashtable.Add("time", this.stabilizationTime);
+        hashtable.Add("easetype", iTween.EaseType.spring);
         iTween.MoveTo(this.gameObject, hashtable);
         this.Toggle();
     }
 
     protected void MovePanelToClosedPosition(){
         Hashtable hashtable = new Hashtable();
-        hashtable.Add("position", (object)this.closedPositionPoint);
-        hashtable.Add("time", (object)this.stabilizationTime);
-        hashtable.Add("easetype", (object)iTween.EaseType.spring);
+        hashtable.Add("position", this.closedPositionPoint);
+        hashtable.Add("time", this.stabilizationTime);
+        hashtable.Add("easetype", iTween.EaseType.spring);
         iTween.MoveTo(this.gameObject, hashtable);
         this.Toggle();
     }
@@ -185,12 +185,12 @@ public class BottomSlidingPanelComponent : SceneComponent
 	/// </summary>
 	protected Vector3 FindProectionPoint(Vector3 pointToProect, Vector3 point0, Vector3 point1)
 	{
-		Vector3 vector;
+		Vector3 projection;
 		Vector3 abcVector = new Vector3 (point1.x - point0.x, point1.y - point0.y, point1.z - point0.z);
 		float t = (- abcVector.x * (point0.x - pointToProect.x) - abcVector.y * (point0.y - pointToProect.y) - abcVector.z * (point0.z - pointToProect.z)) / (abcVector.x * abcVector.x + abcVector.y * abcVector.y + abcVector.z * abcVector.z);
-		vector.x = (point1.x - point0.x) * t + point0.x;
-		vector.y = (point1.y - point0.y) * t + point0.y;
-		vector.z = (point1.z - point0.z) * t + point0.z;
-		return vector;
+		projection.x = (point1.x - point0.x) * t + point0.x;
+		projection.y = (point1.y - point0.y) * t + point0.y;
+		projection.z = (point1.z - point0.z) * t + point0.z;
+		return projection;
 	}
 }
