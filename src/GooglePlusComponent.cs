@@ -236,7 +236,7 @@ public class GooglePlusComponent : SocialComponent
 			listFriends.Add(key, friend);
 		}
 
-		GameEvent gameEvent = new GameEvent((object)listFriends);
+		GameEvent gameEvent = new GameEvent(listFriends);
 		this.Dispatch(SocialComponent.EVENT_ON_LOAD_APP_FRIENDS_COMPLETE, gameEvent);
 	}
 
