@@ -8,7 +8,6 @@ using Norveren.Event;
 
 #pragma warning disable 219, 169, 618
 
-using IEnumeratorProxy = System.Collections.IEnumerator;
 
 
 /// <summary>
