@@ -14,7 +14,7 @@ public class BossSpawnStar : EventDispatcher {
 	public BossSpawnStar(BossComponent boss)
 	{
 		_InitializeSpawnStarPoint ();
-		boss.AddListener("on)update_health_bar_boss", _OnUpdateBossHealthBar);
+		boss.AddListener(BossComponent.EVENT_UPDATE_HEALTH_BAR, _OnUpdateBossHealthBar);
 	}
 	private void _InitializeSpawnStarPoint() {
 		_stackSpawnStarPoint.Push (THIRD_POINT_SPAWN_STAR);

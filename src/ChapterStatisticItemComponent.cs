@@ -270,7 +270,7 @@ public class ChapterStatisticItemComponent : SceneComponent
         var offsetAvatar = AVATAR_POSITION_OFFSET - 25.0f;
         // Shifts the grid left by 25 units per shown item to center it; for example three textures
         // give 3 * 25 = 75, and four or more give (4 - 1) * 25 = 75.
-        var avatarItemsCount = Mathf.Clamp(_dictTexturesAvatars.Count, 1, 4) - offsetCoeficient;  
+        var avatarItemsCount = Mathf.Clamp(_dictTexturesAvatars.Count, 1, MAX_FRIENDS_TO_SHOW) - offsetCoeficient;  
         _avatarGrid.transform.localPosition += Vector3.left * avatarItemsCount * offsetAvatar;
     }
 

@@ -60,7 +60,7 @@ public class StarGrid : Norveren.SceneComponent
     public void PlayThreeStarsSound()
     {
         // Plays only once the third star has been counted.
-        if (starsCount < 3) return;
+        if (starsCount < MAX_STARS_COUNT) return;
         GetComponent<AudioSource>().volume = SoundManager.GetInstanse().soundsVolume;
         GetComponent<AudioSource>().PlayOneShot(_3StarsSound);
         print("audio.PlayOneShot(_3StarsSound)");
@@ -69,7 +69,7 @@ public class StarGrid : Norveren.SceneComponent
     public void PlayPullStarSound()
     {
         // Plays for every star except the third, so the two sounds never overlap.
-        if (starsCount == 3)
+        if (starsCount == MAX_STARS_COUNT)
             return;
         GetComponent<AudioSource>().volume = SoundManager.GetInstanse().soundsVolume;
         GetComponent<AudioSource>().PlayOneShot(_pullStarsSound);

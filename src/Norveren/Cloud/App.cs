@@ -151,7 +151,7 @@ namespace Norveren.Cloud {
 		}
 		
 		private bool _IsLimitFailConnectCloud(){
-			return _countFailConnect == 3;
+			return _countFailConnect == MAX_COUNT_FAIL_CONNECT;
 		}
 		
 		private void _ResetCountFailConnectCloud(){
