@@ -18,7 +18,6 @@ public class StringManager {
 			tempSeconds = "0"+tempSeconds;
 		}
 		
-		string tempStr = tempHours+": "+tempMunutes+": "+tempSeconds;
-		return tempStr;
+		return tempHours+": "+tempMunutes+": "+tempSeconds;
 	}
 }

@@ -10,17 +10,13 @@ public class TimerTween : MonoBehaviour {
 	private iTween.EaseType easeType = iTween.EaseType.spring;
 	
 	public void Open(){
-		Vector3 temp = openedPositionObject.position;
-		
-		iTween.MoveTo(gameObject, iTween.Hash(	"position", temp,
+		iTween.MoveTo(gameObject, iTween.Hash(	"position", openedPositionObject.position,
 												"time", _stabilizationTime,
 												"easetype", easeType));
 	}
 	
 	public void Close(){
-		Vector3 temp = closedPositionObject.position;
-		
-		iTween.MoveTo(gameObject, iTween.Hash(	"position", temp,
+		iTween.MoveTo(gameObject, iTween.Hash(	"position", closedPositionObject.position,
 												"time", _stabilizationTime,
 												"easetype", easeType));
 	}
