@@ -76,8 +76,8 @@ public class ServerInteraction : NorverenMonoBehaviour
 
 	public void ErrorNotificationMessage(string errorId, string errorDescriptionText)
 	{
-		// Throws if nothing is subscribed, which only happens after a failed Authorize and before
-		// the next Update detaches the handler.
+		// Throws if nothing is subscribed; OnlinePlayerController subscribes its handler before it
+		// connects, so the match always has one.
 		OnErrorNotificationMessage(errorId, errorDescriptionText);
 	}
 
