@@ -319,6 +319,19 @@ namespace Game.Tests
             Assert.Null(GameObject.Find("BonusButton"));
         }
 
+        /// <summary>The test as the game server: the arena's link to it, once the game has connected.</summary>
+        private Socket Serve()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+            _play.Do("call OnClickArenaButton");
+            Until(listener.Pending);
+            Socket server = listener.AcceptSocket();
+            listener.Stop();
+            return server;
+        }
+
         /// <summary>
         /// The packet handling under the match, with the test as the game server: the packets of one
         /// read are each handled, a method with no handler is passed over, a re-deal gives the units
@@ -327,13 +340,7 @@ namespace Game.Tests
         [Fact]
         public void PacketsOfOneReadAreEachHandledAndAServerErrorEndsInTheDialog()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
-            _play.Do("call OnClickArenaButton");
-            Until(listener.Pending);
-            using Socket server = listener.AcceptSocket();
-            listener.Stop();
+            using Socket server = Serve();
             void Send(params string[] packets) => server.Send(Encoding.UTF8.GetBytes(string.Join("^", packets) + "^"));
             string Arrange(int a, int b) => "{\"plugin\":\"Game\",\"method\":\"arrange\",\"units\":[{\"r\":6,\"c\":1,\"unit\":" + a + "},{\"r\":6,\"c\":2,\"unit\":" + b + "}]}";
             Send("{\"plugin\":\"User\",\"method\":\"signin\",\"status\":200,\"sid\":\"S1\"}", "{\"plugin\":\"Game\",\"method\":\"unknown\"}",
@@ -371,13 +378,7 @@ namespace Game.Tests
         [Fact]
         public void ALostAttackWithoutAWinTypeStillEndsTheAttackAndPassesTheTurn()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
-            _play.Do("call OnClickArenaButton");
-            Until(listener.Pending);
-            using Socket server = listener.AcceptSocket();
-            listener.Stop();
+            using Socket server = Serve();
             void Send(params string[] packets) => server.Send(Encoding.UTF8.GetBytes(string.Join("^", packets) + "^"));
             Send("{\"plugin\":\"User\",\"method\":\"signin\",\"status\":200,\"sid\":\"S1\"}",
                 "{\"plugin\":\"Game\",\"method\":\"join\",\"player\":1,\"race\":\"1\"}",
