@@ -353,8 +353,7 @@ public class DailyTasksComponent : SceneComponent
 		// handlers attached.
 		_userStorage.AddListener("on_update_concrete_items", _OnUpdateItems);
 		// Only an update that is really sent is awaited; a storage refresh replaces unsent counts.
-		_isRewardInProgress = _userStorage.IsCloudUserExist() && InternetServiceComponent.GetInstance().IsInternetEnabled();
-		_userStorage.UpdateItems(_products);
+		_isRewardInProgress = _userStorage.UpdateItems(_products);
 	}
 
 	private void _OnUpdateItems(GameEvent evnt)

@@ -333,20 +333,20 @@ public class UserStorageComponent : SceneComponent
 	/// <summary>
 	/// With null, the whole local list is sent and both money and all-items events follow.
 	/// Otherwise only the given list is sent. Nothing happens when offline or before a cloud user
-	/// is refreshed.
+	/// is refreshed. Returns whether the update was sent.
 	/// </summary>
-	public void UpdateItems(List<Product> products = null)
+	public bool UpdateItems(List<Product> products = null)
 	{
 		Debug.Log("UserStorageComponent::UpdateItems");
 
 		if(!_IsInternetEnabled())
 		{
-			return;
+			return false;
 		}
 
 		if(!_IsCloudUserStorageExist())
 		{
-			return;
+			return false;
 		}
 
 		if(!_IsProductsExist(products))
@@ -357,6 +357,7 @@ public class UserStorageComponent : SceneComponent
 		{
 			_storage.Update(products, _OnUpdateConcreteProduct);
 		}
+		return true;
 	}
 
 	bool _IsProductsExist(List<Product> products)
