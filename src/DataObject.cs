@@ -234,7 +234,7 @@ public class DataObject
 					if(_type == DataType.Bool)
 							return (_boolValue) ? "true" : "false";
 					else if(_type == DataType.String) 
-							return "\"" + _EscapeJson(_stringValue) + "\"";
+							return MiniJSON.Json.Serialize(_stringValue ?? "");
 					else if(_type == DataType.Double) 
 							return _doubleValue.ToString(CultureInfo.InvariantCulture);
 					else if(_type == DataType.Array) 
@@ -271,7 +271,7 @@ public class DataObject
 	
 					foreach(KeyValuePair<string, DataObject> pair in _objectValue)
 					{
-							sb.Append("\"" + _EscapeJson(pair.Key) + "\"");
+							sb.Append(MiniJSON.Json.Serialize(pair.Key));
 							sb.Append(':');
 							sb.Append(pair.Value.ToJsonString());
 							sb.Append(',');
@@ -283,33 +283,6 @@ public class DataObject
 					return sb.ToString();  
 			}
 	
-		private static string _EscapeJson(string s)
-			{
-					if(s == null)
-							return "";
-					StringBuilder sb = new StringBuilder();
-					foreach(char c in s)
-					{
-							switch(c)
-							{
-									case '"': sb.Append("\\\""); break;
-									case '\\': sb.Append("\\\\"); break;
-									case '\n': sb.Append("\\n"); break;
-									case '\r': sb.Append("\\r"); break;
-									case '\t': sb.Append("\\t"); break;
-									case '\b': sb.Append("\\b"); break;
-									case '\f': sb.Append("\\f"); break;
-									default:
-											if(c < ' ')
-													sb.Append("\\u" + ((int)c).ToString("x4"));
-											else
-													sb.Append(c);
-											break;
-							}
-					}
-					return sb.ToString();
-			}
-
 		/// <summary>
 		/// Unlike ToJsonString, a String comes back unquoted, and the implicit string conversion
 		/// relies on this.
