@@ -32,6 +32,10 @@ public class Network : GameSocket
     private byte[] bytesToSend = new byte[8192];
     private byte[] bytesToReceive = new byte[8192];
 
+    // The bytes of a character and the text of a message that a read cut off, kept for the next read.
+    private Decoder _decoder = Encoding.UTF8.GetDecoder();
+    private string _partialMessage = String.Empty;
+
     void OnApplicationQuit()
     {
         socket.Close();
@@ -74,6 +78,8 @@ public class Network : GameSocket
     {
         // A new socket is created each time, since a closed socket cannot connect again.
         socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+        _decoder.Reset();
+        _partialMessage = String.Empty;
         Debug.Log("Network::Connect  [" + hostURL + ":" + port + "]");
         try
         {
@@ -89,11 +95,19 @@ public class Network : GameSocket
     }
 
     /// <summary>
-    /// Runs on a socket callback thread; EndConnect is not called, so Connected may be false and
-    /// StartReceiving then does nothing.
+    /// Runs on a socket callback thread. A failed connect is dispatched too: Authorize then finds
+    /// no connection and reports the server down.
     /// </summary>
     protected void OnConnect(IAsyncResult ar)
     {
+        try
+        {
+            socket.EndConnect(ar);
+        }
+        catch (Exception ex)
+        {
+            Debug.Log("Network::OnConnect [Exception = " + ex.Message + "]");
+        }
         Debug.Log(@"Network::OnConnect [STATE] = " + socket.Connected);
         StartReceiving();
         Dispatch(EVENT_CONNECTION_ESTABLISHED, new GameEvent());
@@ -135,7 +149,7 @@ public class Network : GameSocket
     protected void OnReceive(IAsyncResult ar)
     {
         // A message longer than the 8192-byte buffer, or a multibyte character cut at the buffer
-        // end, arrives split across two reads.
+        // end, arrives split across two reads; the cut-off part waits for the rest.
         int bytesReceived;
         try
         {
@@ -146,19 +160,21 @@ public class Network : GameSocket
             // The socket was closed (the match ended, or the link is being made anew).
             return;
         }
-        var data = new byte[bytesReceived];
-        Buffer.BlockCopy(bytesToReceive, 0, data, 0, bytesReceived);
-        var message = Encoding.UTF8.GetString(data);
+        var data = new char[_decoder.GetCharCount(bytesToReceive, 0, bytesReceived)];
+        _decoder.GetChars(bytesToReceive, 0, bytesReceived, data, 0);
+        var message = new string(data);
         Debug.Log("Network::OnReceive [" + message + "]");
 
         ////split messages (if several messages)
-        var messages = message.Split(new[] { '^' });
-        foreach (string msg in messages)
+        var messages = (_partialMessage + message).Split(new[] { '^' });
+        // The piece after the last '^' is not ended yet.
+        _partialMessage = messages[messages.Length - 1];
+        for (int i = 0; i < messages.Length - 1; i++)
         {
-            // Empty pieces, such as the one after a trailing '^', are skipped.
-            if (msg.Equals(String.Empty))
+            // Empty pieces are skipped.
+            if (messages[i].Equals(String.Empty))
                 continue;
-            Dispatch(EVENT_ON_INCOMING_MESSAGE, new GameEvent(msg));
+            Dispatch(EVENT_ON_INCOMING_MESSAGE, new GameEvent(messages[i]));
         }
         StartReceiving();
     }

@@ -335,7 +335,8 @@ namespace Game.Tests
         /// <summary>
         /// The packet handling under the match, with the test as the game server: the packets of one
         /// read are each handled, a method with no handler is passed over, a re-deal gives the units
-        /// standing there their new classes, and a status of 400 or more or an error key ends in the error dialog.
+        /// standing there their new classes, a packet split over two reads is handled whole, and a status of 400 or
+        /// more or an error key ends in the error dialog.
         /// </summary>
         [Fact]
         public void PacketsOfOneReadAreEachHandledAndAServerErrorEndsInTheDialog()
@@ -354,8 +355,12 @@ namespace Game.Tests
             Assert.Same(first, UnitAt(1, 6));
             Assert.Equal(Unit.UNIT_CLASS_SCISSORS, UnitAt(2, 6).unitClass);
 
-            Send("{\"plugin\":\"Game\",\"method\":\"stroke\",\"status\":500,\"message\":\"Server failure\"}");
-            Until(() => _play.Shows("Server failure."));
+            // A packet that two reads bring, cut inside a character.
+            byte[] failure = Encoding.UTF8.GetBytes("{\"plugin\":\"Game\",\"method\":\"stroke\",\"status\":500,\"message\":\"Server failuré\"}^");
+            server.Send(failure, 0, failure.Length - 4, SocketFlags.None);
+            Until(() => _play.Log.ToArray().Any(l => l.StartsWith("Network::OnReceive [{\"plugin\":\"Game\",\"method\":\"stroke\"")));
+            server.Send(failure, failure.Length - 4, 4, SocketFlags.None);
+            Until(() => _play.Shows("Server failuré."));
             Send("{\"error\":\"Bad packet\",\"code\":7}");
             Until(() => _play.Shows("Bad packet."));
         }
