@@ -1420,16 +1420,15 @@ public class AiMove : EventDispatcher
     {   
        float diffuculty = _GetDifficulty();
 
-        // Random.value lies in [0, 1], while the difficulty is the stored integer times 0.9. With
-        // the default of 200 the difficulty is 180, so the aggressive function is always chosen;
-        // only a stored 0 almost always gives the simple one.
-        return diffuculty >= UnityEngine.Random.value;
+        // The difficulty is the stored integer times 0.9, against a roll of 0 to 100 as in
+        // IsPlayersTieLose. With the default of 200 the difficulty is 180, so the aggressive
+        // function is always chosen.
+        return diffuculty >= UnityEngine.Random.value * 100;
     }
 
     private float _GetDifficulty ()
     {
-     // Default 200 * 0.9 = 180. The stored preference is an integer, so every positive value gives
-     // a difficulty of at least 0.9.
+     // Default 200 * 0.9 = 180.
      return UnityEngine.PlayerPrefs.GetInt ("AIdifficulty", DEFAULT_DIFFICULTY) * DIFFICULTY_MULTIPLAYER;
     }
 
@@ -1568,19 +1567,18 @@ public class AiMove : EventDispatcher
         if (targetCell.unit.IsAllied ())
         {   
         
-            if (_IsMighterThan (currentCell.unit, targetCell.unit))
+            if (_IsMighterThan (currentCell.unit, targetCell.unit) && targetCell.unit.isVisible)
             {   
-                currentCost += MOVE_COAST_WIN_PLAYER_BY_WALLHACK;
+                currentCost += MOVE_COAST_WIN_VISIBLE_PLAYER;
         } 
-        else if (_IsMighterThan (currentCell.unit, targetCell.unit) && targetCell.unit.isVisible)
+        else if (_IsMighterThan (currentCell.unit, targetCell.unit))
         {
-        currentCost += MOVE_COAST_WIN_VISIBLE_PLAYER;
+        currentCost += MOVE_COAST_WIN_PLAYER_BY_WALLHACK;
         }
         else if (_IsMighterThan (targetCell.unit, currentCell.unit))
         {
-            // Assignment, not addition: earlier bonuses or penalties are replaced by a flat -50
-            // when the target is mightier.
-            currentCost = MOVE_COAST_RUN_ON_PREVIOUS_POSIOTION;
+            // -50 more when the target is mightier; a block penalty stays.
+            currentCost += MOVE_COAST_RUN_ON_PREVIOUS_POSIOTION;
         } 
         else if (targetCell.unit.IsKing () && !targetCell.unit.isVisible)
         {

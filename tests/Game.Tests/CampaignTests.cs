@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using StandIn;
 using UnityEngine;
 using Xunit;
@@ -209,6 +210,31 @@ namespace Game.Tests
                     break;
             }
             Assert.True(NoErrors(play));
+        }
+
+        /// <summary>
+        /// The AI's aggressive scoring: a sure win over a visible weaker unit is worth most, a mightier
+        /// unit on a frozen cell stays below the floor, and a stored rate below 100 makes the AI aggressive only so often.
+        /// </summary>
+        [Fact]
+        public void TheAggressiveAiPrizesASureWinKeepsTheBlockOfAFrozenUnitAndTheRateWeighsItsChoice()
+        {
+            Play play = Match(1, false);
+            AiMove ai = (AiMove)typeof(SinglePlayerController).GetField("_aiMove", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(play.Find<SinglePlayerController>());
+            object Call(string method, params object[] arguments) => typeof(AiMove).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(ai, arguments);
+            Cell from = At(play, 1, 2);
+            Cell to = At(play, 1, 3);
+            Put(play, from, Unit.UNIT_CLASS_STONE);
+            Put(play, to, Unit.UNIT_CLASS_SCISSORS);
+            from.unit.isVisible = to.unit.isVisible = true;
+            Assert.Equal(AiMove.MOVE_COAST_WIN_VISIBLE_PLAYER, Call("GetAgressiveMoveCost", from, to));
+
+            Put(play, to, Unit.UNIT_CLASS_PAPER);
+            to.unit.SetUnitFrozen(1);
+            Assert.True((float)Call("GetAgressiveMoveCost", from, to) < -100f);
+
+            PlayerPrefs.SetInt("AIdifficulty", 50);
+            Assert.InRange(Enumerable.Range(0, 400).Count(i => (bool)Call("HasPlayerFailedThrow")), 100, 300);
         }
 
         [Theory]
