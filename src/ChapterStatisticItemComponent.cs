@@ -203,10 +203,15 @@ public class ChapterStatisticItemComponent : SceneComponent
     private void _OnFinishLoadFriendsAvatar()
     {
         int index = 0;
+        // The player's row drawn before the friends' ids came is drawn again with them.
+        foreach (Transform oldAvatarItem in _avatarGrid.transform.Cast<Transform>().ToList())
+            DestroyImmediate(oldAvatarItem.gameObject);
+        _avatarGrid.transform.localPosition = 50 * Vector3.down;
         //texture add to dict
         if(_playerAvatar != null)
         {
             string playerAvatarLink = _parametersProfilePlayer["avatar"].ToString();         
+            _dictTexturesAvatars = _dictTexturesAvatars.Where(x => x.Key != playerAvatarLink).ToDictionary(x => x.Key, y => y.Value);
             _dictTexturesAvatars[playerAvatarLink] = _playerAvatar;
              // After the player's texture is appended, the order is reversed so the player comes
              // first, then friends in reverse arrival order.

@@ -151,6 +151,9 @@ public class SharePost : EventDispatcher {
 		_socialComponent.AddListener("api_post_to_wall_success", _OnPostSuccess);
 		_socialComponent.AddListener("api_post_to_wall_error", _OnPostError);
 		_socialComponent.AddListener("api_post_to_wall_close", _OnPostClose);
+		// A failed or cancelled login ends the share as a closed post does.
+		_socialComponent.AddListener("api_login_error", _OnPostClose);
+		_socialComponent.AddListener("on_cancel_login", _OnPostClose);
 	}
 
 	/// <summary>
@@ -175,6 +178,8 @@ public class SharePost : EventDispatcher {
 		_socialComponent.RemoveListener("api_post_to_wall_success", _OnPostSuccess);
 		_socialComponent.RemoveListener("api_post_to_wall_error", _OnPostError);
 		_socialComponent.RemoveListener("api_post_to_wall_close", _OnPostClose);
+		_socialComponent.RemoveListener("api_login_error", _OnPostClose);
+		_socialComponent.RemoveListener("on_cancel_login", _OnPostClose);
 	}
 
 	private void _HandlerNoInternet () {

@@ -253,10 +253,12 @@ namespace Game.Tests
             string ann = _cloud.Server.AddUser("fb-ann", "1", ("iron_max_level", 3));
             string carl = _cloud.Server.AddUser("fb-carl", "1", ("papirus_max_level", 3));
             string dee = _cloud.Server.AddUser("fb-dee", "1", ("iron_max_level", 3));
+            string eve = _cloud.Server.AddUser("fb-eve", "1", ("iron_max_level", 1));
             Start("fb-bob");
             Profile("fb-ann", "Ann", "Lee");
             Profile("fb-dee", "Dee", "Moe");
-            Friends.AddBulk(UserStorageComponent.GetInstance().GetUser(), new List<int> { int.Parse(dan), int.Parse(ann), int.Parse(carl), int.Parse(dee) });
+            Profile("fb-eve", "Eve", "Fox");
+            Friends.AddBulk(UserStorageComponent.GetInstance().GetUser(), new List<int> { int.Parse(dan), int.Parse(ann), int.Parse(carl), int.Parse(dee), int.Parse(eve) });
             _play.Run(0.5f);
             _play.Do("call OnClickSingleButton");
             Until(() => Application.loadedLevelName == "ChapterMobile" && GameObject.Find("LevelPoint3")?.GetComponentsInChildren<UITexture>().Length == 2);
@@ -266,6 +268,7 @@ namespace Game.Tests
             friends.SendMessage("OnClick");
             Assert.True(_play.Shows("FriendsPanelLabel: Your friends on  the level 3"));
             Assert.Equal(new[] { "Ann Lee", "Dee Moe" }, Rows("Name").OrderBy(n => n));
+            _play.Run(2f);
             Assert.Equal(2, GameObject.Find("LevelPoint1").GetComponentsInChildren<UITexture>().Length);
             Assert.Empty(GameObject.Find("LevelPoint4").GetComponentsInChildren<UITexture>());
         }
@@ -327,6 +330,16 @@ namespace Game.Tests
             _play.Run(3f);
             Assert.True(Logged("FacebookComponent::_OnLogIn [Cancelled]"));
             Assert.False(Logged("Thank you"));
+
+            // A later log-in from the friends posts nothing for the cancelled share.
+            int posts = 0;
+            World.GetSocialComponentInstance().AddListener("api_post_to_wall_success", e => posts++);
+            Account("fb-bob|Bob Stone|", "");
+            OpenFriends();
+            _play.Do("press Facebook");
+            Until(() => Logged("GameUser::_OnSocialLoginSuccess"));
+            _play.Run(3f);
+            Assert.Equal(0, posts);
         }
 
         [Fact]
