@@ -123,9 +123,9 @@ namespace Tantrum
 					mInst._invokeItems.RemoveAt(i--);
 		}
 
-		public static float GetUnixTimestamp()
+		public static double GetUnixTimestamp()
 		{
-			return (float)(DateTime.UtcNow.Subtract(new DateTime(1970,1,1))).TotalSeconds;
+			return (DateTime.UtcNow.Subtract(new DateTime(1970,1,1))).TotalSeconds;
 		}
 	}
 }
